@@ -6,6 +6,9 @@ using Dalsario.Cekirdek;
 
 namespace ParcaCiz
 {
+    /// <summary>Parçanın gövdesinin nasıl oluşturulduğu.</summary>
+    internal enum Katilama { Ekstrude, Dondur, Sac }
+
     public class Alan
     {
         public string Kod, Etiket;

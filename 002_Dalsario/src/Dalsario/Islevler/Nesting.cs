@@ -123,7 +123,7 @@ namespace Dalsario.Islevler
                     log("Yerleştiriliyor: " + g.Malzeme + " " + Sw.Mm(g.Kalinlik) + " mm");
                     var islenecek = new List<SacParca>();
                     foreach (var sp in g.Parcalar)
-                        for (int t = 0; t < sp.B.Adet * takim; t++) islenecek.Add(sp);
+                        for (int t = 0; t < sp.Component.Adet * takim; t++) islenecek.Add(sp);
                     islenecek.Sort(delegate (SacParca a, SacParca b)
                     {
                         // Longest side first, then larger area first. Big parts claim free space
@@ -157,7 +157,7 @@ namespace Dalsario.Islevler
                         // size, but it is still skipped for every requested copy.
                         if (!oldu)
                         {
-                            var etiket = sp.B.Ad + " (" + Sw.Mm(Math.Round(sp.Cizim.En, 1)) + " × " + Sw.Mm(Math.Round(sp.Cizim.Boy, 1)) + " mm)";
+                            var etiket = sp.Component.Ad + " (" + Sw.Mm(Math.Round(sp.Cizim.En, 1)) + " × " + Sw.Mm(Math.Round(sp.Cizim.Boy, 1)) + " mm)";
                             if (!plakaasmayan.Contains(etiket)) plakaasmayan.Add(etiket);
                         }
                         else
@@ -245,19 +245,19 @@ namespace Dalsario.Islevler
                 {
                     var sp = parcalar[i];
                     int y; yerlesen.TryGetValue(sp, out y);
-                    toplamIstek += sp.B.Adet * takim; toplamYerlesen += y;
+                    toplamIstek += sp.Component.Adet * takim; toplamYerlesen += y;
                     prs.Yaz(i + 1, 0, i + 1, 3);
-                    prs.Yaz(i + 1, 1, sp.B.Ad, 5);
+                    prs.Yaz(i + 1, 1, sp.Component.Ad, 5);
                     prs.Yaz(i + 1, 2, sp.Tur, 3);
                     prs.Yaz(i + 1, 3, sp.Bilgi.Malzeme, 2);
                     prs.Yaz(i + 1, 4, sp.Kalinlik, 3);
                     prs.Yaz(i + 1, 5, Math.Round(Math.Max(sp.Cizim.En, sp.Cizim.Boy), 1), 3);
                     prs.Yaz(i + 1, 6, Math.Round(Math.Min(sp.Cizim.En, sp.Cizim.Boy), 1), 3);
-                    prs.Yaz(i + 1, 7, sp.B.Adet * takim, 3);
+                    prs.Yaz(i + 1, 7, sp.Component.Adet * takim, 3);
                     prs.Yaz(i + 1, 8, y, 3);
                     // A part placed in full shows its own warning. Any shortfall shows as "did not
                     // fit".
-                    prs.Yaz(i + 1, 9, y >= sp.B.Adet * takim ? (sp.Uyari ?? "") : "plakaya sığmadı", 2);
+                    prs.Yaz(i + 1, 9, y >= sp.Component.Adet * takim ? (sp.Uyari ?? "") : "plakaya sığmadı", 2);
                 }
 
                 var xlsx = Path.Combine(cikis, "NESTING_" + Ortak.GuvenliAd(kaynak) + ".xlsx");

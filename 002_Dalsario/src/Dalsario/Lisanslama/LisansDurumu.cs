@@ -1,0 +1,5 @@
+namespace Dalsario.Lisanslama
+{
+    // Lisans dosyasının okunan durumu; Yok varsayılandır.
+    public enum LisansDurumu { Yok, Gecerli, SuresiDolmus, BaskaMakine, Gecersiz }
+}
