@@ -165,7 +165,7 @@ namespace ErpRecete {
         var running = (ISldWorks)Marshal.GetActiveObject("SldWorks.Application");
         Log("Çalışan SolidWorks'e bağlanıldı.");
         return running;
-      } catch (COMException) { }
+      } catch (COMException) { } catch (NotImplementedException) { return new SldWorks(); }
       Type t = Type.GetTypeFromProgID("SldWorks.Application");
       if (t == null) throw new Exception("SolidWorks bu bilgisayarda kurulu görünmüyor.");
       Log("SolidWorks başlatılıyor...");

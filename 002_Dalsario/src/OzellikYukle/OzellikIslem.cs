@@ -204,6 +204,7 @@ namespace OzellikYukle {
                 var sw = (SWObj.ISldWorks)Marshal.GetActiveObject("SldWorks.Application");
                 Log("Çalışan SolidWorks'e bağlanıldı.");
                 return sw;
+            } catch (NotImplementedException) { return new SWObj.SldWorks();
             } catch (COMException) {
                 Type t = Type.GetTypeFromProgID("SldWorks.Application");
                 if (t == null) throw new Exception("SolidWorks bu bilgisayarda kurulu görünmüyor.");

@@ -1057,6 +1057,7 @@ namespace ParcaCiz
             // started.
             try { return (ISldWorks)Marshal.GetActiveObject("SldWorks.Application"); }
             catch (COMException) { }
+            catch (NotImplementedException) { return new SldWorks(); }
             Type t = Type.GetTypeFromProgID("SldWorks.Application");
             if (t == null) throw new Exception("SolidWorks bu bilgisayarda kurulu görünmüyor.");
             Log("SolidWorks başlatılıyor...");

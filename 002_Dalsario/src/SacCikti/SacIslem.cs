@@ -191,6 +191,7 @@ namespace SacCikti
                 return s;
             }
             catch (COMException) { }
+            catch (NotImplementedException) { return new SldWorks(); }
             Type t = Type.GetTypeFromProgID("SldWorks.Application");
             if (t == null) throw new Exception("SolidWorks bu bilgisayarda kurulu görünmüyor.");
             Log("SolidWorks başlatılıyor...");

@@ -55,6 +55,7 @@ namespace Dalsario.Cekirdek
                 return c;
             }
             catch (COMException) { }
+            catch (NotImplementedException) { return new SldWorks(); }
 
             Type t = Type.GetTypeFromProgID("SldWorks.Application");
             if (t == null) throw new Exception("SolidWorks bu bilgisayarda kurulu görünmüyor.");

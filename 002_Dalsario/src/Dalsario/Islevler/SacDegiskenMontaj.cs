@@ -31,7 +31,7 @@ namespace Dalsario.Islevler
                     var cfg = (Configuration)m.GetActiveConfiguration();
                     var kok = cfg.GetRootComponent3(true) as Component2;
                     foreach (var s in konfigli)
-                        if (Degistir(kok, s) == 0) s.Sonuc = montajAd + " montajında bu parça bulunamadı";
+                        if (Degistir(kok, s) == 0) s.Sonuc = montajAd + " montajının doğrudan altında bu konfigürasyonla yok; alt montajdaysa alt montajı kaynak seçin";
                     int e = 0, w = 0;
                     if (!m.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref e, ref w)) throw new Exception("montaj kaydedilemedi, hata kodu " + e);
                     foreach (var s in konfigli)
