@@ -38,7 +38,7 @@ namespace Dalsario.Tests
             Assert.Equal("Başlık <&> \"tırnak\"", satirlar[0][0]);
             Assert.Equal(new object[] { 7.0, 12.5 }, satirlar[1].Take(2).ToArray());
             Assert.Equal("AB sütunu", satirlar[1][27]);
-            Assert.Equal(new object[] { null, "a", 2.0 }, satirlar[2]);
+            Assert.Equal(new object[] { "a", 2.0 }, satirlar[2]);
             using (var z = ZipFile.OpenRead(yol))
             {
                 var adlar = z.Entries.Select(e => e.FullName).ToList();

@@ -34,9 +34,10 @@ namespace Dalsario.Islevler
                 s[sutun] = new KeyValuePair<object, int>(deger, stil);
             }
 
-            public void Satir(int satir, int sutun, object[] degerler)
+            /// <summary>Bir satırın değerleri ilk sütundan başlayarak, hepsi aynı stille (tek çağıran: sütun başlıkları, stil 1).</summary>
+            public void Satir(int satir, int stil, object[] degerler)
             {
-                for (int i = 0; i < degerler.Length; i++) Yaz(satir, sutun + i, degerler[i], 1);
+                for (int i = 0; i < degerler.Length; i++) Yaz(satir, i, degerler[i], stil);
             }
 
             public void Yukseklik(int satir, double pt) { Yukseklikler[satir] = pt; }
