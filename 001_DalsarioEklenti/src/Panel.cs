@@ -86,7 +86,7 @@ namespace Dalsario.Eklenti
             not_.Padding = new Padding(1, 4, 0, 0);
             dis.Controls.Add(not_);
 
-            DuzDugme dugme = new DuzDugme(text, birincil);
+            Dugme dugme = new Dugme(text, birincil);
             dugme.Dock = DockStyle.Top;
             dugme.Click += click;
             dis.Controls.Add(dugme);

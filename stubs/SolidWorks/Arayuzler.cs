@@ -17,6 +17,7 @@ namespace SolidWorks.Interop.sldworks
         object GetMathUtility();
         string GetUserPreferenceStringValue(int userPreference);
         bool ReplaceReferencedDocument(string referencingDocument, string referencedDocument, string newReference);
+        TaskpaneView CreateTaskpaneView2(string bitmap, string toolTip);
     }
 
     public interface IModelDoc2
@@ -266,6 +267,12 @@ namespace SolidWorks.Interop.sldworks
     {
         bool ViewPdfAfterSaving { get; set; }
         bool SetSheets(int which, object sheets);
+    }
+
+    public interface TaskpaneView
+    {
+        bool DisplayWindowFromHandlex64(long handle);
+        bool DeleteView();
     }
 
     public interface ModelView

@@ -314,6 +314,32 @@ namespace SolidWorks.Interop.sldworks
         public bool SetSheets(int which, object sheets) { return true; }
     }
 
+    /// <summary>Görev bölmesi: verilen denetimi kendi penceresinde gösterir.</summary>
+    internal class GorevPaneli : TaskpaneView
+    {
+        private readonly string baslik;
+        private System.Windows.Forms.Form pencere;
+
+        public GorevPaneli(string baslik) { this.baslik = baslik; }
+
+        public bool DisplayWindowFromHandlex64(long handle)
+        {
+            var c = System.Windows.Forms.Control.FromHandle(new IntPtr(handle));
+            if (c == null) return false;
+            pencere = new System.Windows.Forms.Form { Text = baslik, Width = 320, Height = 860 };
+            c.Dock = System.Windows.Forms.DockStyle.Fill;
+            pencere.Controls.Add(c);
+            pencere.Show();
+            return true;
+        }
+
+        public bool DeleteView()
+        {
+            if (pencere != null) { pencere.Controls.Clear(); pencere.Close(); pencere = null; }
+            return true;
+        }
+    }
+
     internal class Gorunum : ModelView
     {
         public int FrameWidth { get { return 1200; } }

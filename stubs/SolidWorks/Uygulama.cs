@@ -74,6 +74,7 @@ namespace SolidWorks.Interop.sldworks
             return b;
         }
 
+        public TaskpaneView CreateTaskpaneView2(string bitmap, string toolTip) { return new GorevPaneli(toolTip); }
         public object GetExportFileData(int fileType) { return new PdfVerisi(); }
         public object GetMathUtility() { return new Matematik(); }
         public string GetUserPreferenceStringValue(int userPreference) { return ""; }
