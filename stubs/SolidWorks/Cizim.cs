@@ -286,7 +286,13 @@ namespace SolidWorks.Interop.sldworks
             if (eksen == null) return null;
             var kapali = c.Donguler().Where(d => d.Kapali && d.Daire == null).ToList();
             if (kapali.Count == 0) return null;
-            // Eksen çizimin x ekseni üzerinde (y = 0) kabul edilir; hacim Pappus: 2π × alanın eksene göre momenti.
+            // Profil eksen çizgisinin çerçevesine alınır: u eksen boyunca, v eksene (işaretli) uzaklık.
+            double ax = eksen.P[0], ay = eksen.P[1], l = Math.Sqrt(Math.Pow(eksen.P[2] - ax, 2) + Math.Pow(eksen.P[3] - ay, 2));
+            double dx = (eksen.P[2] - ax) / l, dy = (eksen.P[3] - ay) / l;
+            double[] e3 = V.Birim(V.Top(V.Top(new double[3], c.Ex, dx), c.Ey, dy));
+            foreach (var d in kapali) d.Nokta = d.Nokta.Select(p => new[] { (p[0] - ax) * dx + (p[1] - ay) * dy, (p[1] - ay) * dx - (p[0] - ax) * dy }).ToList();
+            Func<double, double[]> merkez = u => c.Model(ax + dx * u, ay + dy * u, 0);
+            // Hacim Pappus: 2π × alanın eksene göre birinci momenti.
             double q = 0;
             foreach (var d in kapali)
             {
@@ -303,13 +309,13 @@ namespace SolidWorks.Interop.sldworks
                 for (int i = 0; i < d.Nokta.Count; i++)
                 {
                     double[] p = d.Nokta[i], r = d.Nokta[(i + 1) % d.Nokta.Count];
-                    var k = Kenar.Cember(c.Model(p[0], 0, 0), c.Ex, Math.Abs(p[1]));
+                    var k = Kenar.Cember(merkez(p[0]), e3, Math.Abs(p[1]));
                     if (k.R > 1e-12) { g.Cemberler.Add(k); g.Kenarlar.Add(k); } else g.Noktalar.Add(k.Merkez);
                     if (Math.Abs(p[1]) < 1e-12 && Math.Abs(r[1]) < 1e-12) continue;
-                    var yuz = new Yuz { Govde = g, Orijin = c.Model(0, 0, 0), Eksen = c.Ex, R = Math.Max(Math.Abs(p[1]), Math.Abs(r[1])) };
+                    var yuz = new Yuz { Govde = g, Orijin = merkez(0), Eksen = e3, R = Math.Max(Math.Abs(p[1]), Math.Abs(r[1])) };
                     if (Math.Abs(p[0] - r[0]) < 1e-12)
                     {
-                        yuz.Norm = V.Top(new double[3], c.Ex, d.Icinde(p[0] + 1e-6, (p[1] + r[1]) / 2) ? -1 : 1);
+                        yuz.Norm = V.Top(new double[3], e3, d.Icinde(p[0] + 1e-6, (p[1] + r[1]) / 2) ? -1 : 1);
                         yuz.Alan = Math.PI * Math.Abs(p[1] * p[1] - r[1] * r[1]);
                     }
                     else yuz.Alan = Math.PI * (Math.Abs(p[1]) + Math.Abs(r[1])) * Math.Sqrt(Math.Pow(r[0] - p[0], 2) + Math.Pow(r[1] - p[1], 2));
