@@ -70,6 +70,7 @@ namespace Dalsario.Tests
             Assert.Equal("DEPODAN", satir.Single(v => (string)v[3] == "150.02.010")[7]);
             Assert.Contains("UYARI: Muhasebe kırılımı bilinmiyor: 150.09.001 → DİĞER HAMMADDELER yazıldı", islem.Sonuc.Notlar);
             Assert.Equal("HAMMADDE - SAC", islem.StockData.Single(s => s.Code == "150.01.002").V[16]);
+            Assert.Equal("PROFİL", islem.StockData.Single(s => s.Code == "150.02.010").V[18]);    // Malzeme Grubu, Kod2 ile aynı yazım
         }
 
         [Fact]

@@ -32,12 +32,22 @@ namespace Dalsario.Tests
             string ozet;
             Assert.Equal(0, Yardimci.Calistir("sacdeg", out ozet, "--ayarla", kapak, "--montaj", ana, "--konfig", "Uzun", "--yeni-konfig", "Varsayılan"));
             Assert.Contains("bilesen=kapak.sldprt|Varsayılan", File.ReadAllText(ana));
+            // Alt montajlardaki örnekler de değişir; parçada olmayan konfigürasyon hiçbir şey yazmadan reddedilir.
+            Assert.Equal(0, Yardimci.Calistir("sacdeg", out ozet, "--ayarla", kapak, "--montaj", ana, "--konfig", "Varsayılan", "--yeni-konfig", "Uzun"));
+            string alt = Path.Combine(k, "alt.sldasm");
+            Assert.Contains("bilesen=kapak.sldprt|Uzun", File.ReadAllText(alt));
+            Assert.Equal(1, Yardimci.Calistir("sacdeg", out ozet, "--ayarla", kapak, "--montaj", ana, "--yeni-konfig", "Yok"));
+            Assert.Contains("parçada bu konfigürasyon yok: Yok", ozet);
+            Assert.DoesNotContain("Yok", File.ReadAllText(ana) + File.ReadAllText(alt));
 
             Assert.Equal(0, Yardimci.Calistir("sacdeg", out ozet, "--ayarla", kapak, "--montaj", ana, "--yeni-ad", "kapak2"));
             Assert.True(File.Exists(Path.Combine(k, "kapak2.sldprt")) && !File.Exists(kapak));
-            Assert.Contains("bilesen=kapak2.sldprt|", File.ReadAllText(ana));
+            Assert.Contains("bilesen=kapak2.sldprt|Uzun", File.ReadAllText(ana));
+            Assert.Contains("bilesen=kapak2.sldprt|Uzun", File.ReadAllText(alt));
             Assert.Equal("model=kapak2.sldprt\n", File.ReadAllText(Path.Combine(k, "kapak2.SLDDRW")).Replace("\r", ""));
             Assert.Contains("teknik resim de yeni ada taşındı", ozet);
+            Assert.Equal(0, Yardimci.Calistir("sacdeg", out ozet, ana));
+            Assert.Contains("kapak2 | Uzun | adet 3", ozet);
 
             Assert.Equal(0, Yardimci.Calistir("sacdeg", out ozet, "--konfigler", Path.Combine(k, "kapak2.sldprt")));
             Assert.Equal("Etkin: Varsayılan\nKonfigürasyonlar: Varsayılan | Uzun", ozet);

@@ -8,46 +8,69 @@ namespace Dalsario.Islevler
 {
     public static partial class SacDegisken
     {
-        /// <summary>Montajdan gelen konfigürasyon ve ad değişiklikleri: montaj bir kez açılır, bileşenlerin
-        /// konfigürasyonu değiştirilip kaydedilir; ad değişikliğinde parça taşınır ve montajın başvurusu yenilenir.
+        /// <summary>Montajdan gelen konfigürasyon ve ad değişiklikleri montajın ve her derinlikteki alt montajlarının
+        /// bu parçayı tutan bütün örneklerine uygulanır: her montaj bir kez açılır, bileşenlerin konfigürasyonu
+        /// değiştirilip kaydedilir; ad değişikliğinde parça taşınır ve her montajın başvurusu yenilenir.
         /// Başaramayan satırın Sonuc'u dolar.</summary>
         static void MontajdaUygula(ISldWorks sw, string montaj, List<SacSatir> satirlar, Action<string> log)
         {
             string montajAd = Path.GetFileNameWithoutExtension(montaj);
+            // Ağaç bir kez, salt okunur açılışta okunur; ad değişikliği montaj kapalıyken yapılır.
+            var agac = new Dictionary<string, List<string[]>>(StringComparer.OrdinalIgnoreCase);
+            bool acikti;
+            var kokBelge = Dalsario.Cekirdek.Sw.Ac(sw, montaj, out acikti);
+            try { AgacTopla((Component2)((Configuration)kokBelge.GetActiveConfiguration()).GetRootComponent3(true), montaj, agac); }
+            finally { if (!acikti) sw.CloseDoc(kokBelge.GetTitle()); }
+
             var konfigli = satirlar.FindAll(s => s.YeniKonfig != null);
-            if (konfigli.Count > 0)
+            var yerler = new Dictionary<SacSatir, List<string>>();
+            foreach (var s in konfigli)
             {
-                var m = sw.GetOpenDocumentByName(montaj) as ModelDoc2;
-                bool acikti = m != null;
-                if (!acikti)
+                var yer = Tutanlar(agac, s, true);
+                string salt = yer.Find(y => { var d = sw.GetOpenDocumentByName(y) as ModelDoc2; return !Yazilabilir(y) || (d != null && (d.IsOpenedReadOnly() || d.GetSaveFlag())); });
+                if (yer.Count == 0) s.Sonuc = montajAd + " montajında bu parça bu konfigürasyonla yok";
+                else if (!KonfigVar(sw, s)) s.Sonuc = "parçada bu konfigürasyon yok: " + s.YeniKonfig;
+                else if (salt != null) s.Sonuc = Path.GetFileNameWithoutExtension(salt) + " montajı salt okunur ya da SolidWorks'te kaydedilmemiş değişikliği var; konfigürasyon değiştirilemedi";
+                else yerler[s] = yer;
+            }
+            foreach (string y in agac.Keys)
+            {
+                var bu = konfigli.FindAll(s => s.Sonuc == "" && yerler[s].Contains(y));
+                if (bu.Count == 0) continue;
+                var m = sw.GetOpenDocumentByName(y) as ModelDoc2;
+                bool acik = m != null;
+                if (!acik)
                 {
                     int h = 0, uy = 0;
-                    m = sw.OpenDoc6(montaj, (int)swDocumentTypes_e.swDocASSEMBLY, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref h, ref uy);
-                    if (m == null) throw new Exception("montaj açılamadı, hata kodu " + h);
+                    m = sw.OpenDoc6(y, (int)swDocumentTypes_e.swDocASSEMBLY, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref h, ref uy);
+                    if (m == null) throw new Exception(Path.GetFileName(y) + " açılamadı, hata kodu " + h);
                 }
                 try
                 {
-                    if (m.IsOpenedReadOnly() || !Yazilabilir(montaj)) throw new Exception("montaj salt okunur; konfigürasyon değiştirilemedi");
-                    var cfg = (Configuration)m.GetActiveConfiguration();
-                    var kok = cfg.GetRootComponent3(true) as Component2;
-                    foreach (var s in konfigli)
-                        if (Degistir(kok, s) == 0) s.Sonuc = montajAd + " montajının doğrudan altında bu konfigürasyonla yok; alt montajdaysa alt montajı kaynak seçin";
+                    var kok = (Component2)((Configuration)m.GetActiveConfiguration()).GetRootComponent3(true);
+                    foreach (var s in bu) Degistir(kok, s);
                     int e = 0, w = 0;
-                    if (!m.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref e, ref w)) throw new Exception("montaj kaydedilemedi, hata kodu " + e);
-                    foreach (var s in konfigli)
-                        if (s.Sonuc == "") log(Path.GetFileNameWithoutExtension(s.Yol) + ": " + montajAd + " montajında konfigürasyon \"" + s.YeniKonfig + "\" yapıldı");
+                    if (!m.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref e, ref w))
+                        foreach (var s in bu) s.Sonuc = Path.GetFileNameWithoutExtension(y) + " montajı kaydedilemedi, hata kodu " + e;
                 }
-                finally { if (!acikti) sw.CloseDoc(m.GetTitle()); }
+                finally { if (!acik) sw.CloseDoc(m.GetTitle()); }
             }
+            foreach (var s in konfigli)
+                if (s.Sonuc == "") log(Path.GetFileNameWithoutExtension(s.Yol) + ": " + string.Join(", ", yerler[s].ConvertAll(Path.GetFileNameWithoutExtension).ToArray()) + (yerler[s].Count > 1 ? " montajlarında" : " montajında") + " konfigürasyon \"" + s.YeniKonfig + "\" yapıldı");
+
             foreach (var s in satirlar)
             {
                 if (s.YeniAd == null || s.Sonuc != "") continue;
-                if (sw.GetOpenDocumentByName(s.Yol) != null || sw.GetOpenDocumentByName(montaj) != null)
+                var yer = Tutanlar(agac, s, false);
+                if (sw.GetOpenDocumentByName(s.Yol) != null || yer.Exists(y => sw.GetOpenDocumentByName(y) != null))
                 { s.Sonuc = "parça ya da montaj SolidWorks'te açık; adını değiştirmek için önce kapatın"; continue; }
-                if (!Yazilabilir(montaj)) { s.Sonuc = "montaj salt okunur; ad değiştirilmedi"; continue; }
+                string salt = yer.Find(y => !Yazilabilir(y));
+                if (salt != null) { s.Sonuc = Path.GetFileNameWithoutExtension(salt) + " montajı salt okunur; ad değiştirilmedi"; continue; }
                 File.Move(s.Yol, s.YeniYol);
-                if (!sw.ReplaceReferencedDocument(montaj, s.Yol, s.YeniYol))
+                var yapilan = yer.FindAll(y => sw.ReplaceReferencedDocument(y, s.Yol, s.YeniYol));
+                if (yer.Count == 0 || yapilan.Count < yer.Count)
                 {
+                    foreach (string y in yapilan) sw.ReplaceReferencedDocument(y, s.YeniYol, s.Yol);
                     File.Move(s.YeniYol, s.Yol);
                     s.Sonuc = "montajdaki başvuru güncellenemedi; ad değiştirilmedi";
                     continue;
@@ -55,23 +78,56 @@ namespace Dalsario.Islevler
                 string dk;
                 try { dk = ResimGuncelle(sw, s.Yol, s.YeniYol); }
                 catch (Exception e) { dk = "teknik resim güncellenemedi: " + e.Message; }
-                s.Not = (dk != null ? dk + "; " : "") + montajAd + " montajı yeni adı kullanıyor; bu parçayı kullanan diğer montajlar eski adı arar";
+                s.Not = (dk != null ? dk + "; " : "") + string.Join(", ", yer.ConvertAll(Path.GetFileNameWithoutExtension).ToArray())
+                        + (yer.Count > 1 ? " montajları" : " montajı") + " yeni adı kullanıyor; bu parçayı kullanan diğer montajlar eski adı arar";
                 log(Path.GetFileNameWithoutExtension(s.Yol) + ": adı \"" + s.YeniAd + "\" yapıldı");
             }
         }
 
-        /// <summary>Montajın doğrudan altında bu parçanın bu konfigürasyonla geçen bileşenlerini yeni konfigürasyona
-        /// çevirir; kaç tane olduğunu döndürür. Alt montajdaki bileşenin başvurusu alt montajın dosyasındadır.</summary>
-        static int Degistir(Component2 ust, SacSatir s)
+        /// <summary>Montajı ve her derinlikteki alt montajlarını bir kez toplar: her montajın yolu ve doğrudan
+        /// altındaki bileşenlerin yol ve konfigürasyonu. Alt montajdaki bileşenin başvurusu alt montajın dosyasındadır.</summary>
+        static void AgacTopla(Component2 ust, string yol, Dictionary<string, List<string[]>> agac)
         {
-            int n = 0;
+            if (agac.ContainsKey(yol)) return;
+            var cocuklar = agac[yol] = new List<string[]>();
+            foreach (object o in (ust.GetChildren() as object[]) ?? new object[0])
+            {
+                var c = (Component2)o;
+                string p = c.GetPathName() ?? "";
+                cocuklar.Add(new[] { p, c.ReferencedConfiguration });
+                if (p.EndsWith(".sldasm", StringComparison.OrdinalIgnoreCase)) AgacTopla(c, p, agac);
+            }
+        }
+
+        /// <summary>Parçayı (konfigle ise bu konfigürasyonla) doğrudan tutan montajlar.</summary>
+        static List<string> Tutanlar(Dictionary<string, List<string[]>> agac, SacSatir s, bool konfigle)
+        {
+            var l = new List<string>();
+            foreach (var kv in agac)
+                if (kv.Value.Exists(c => string.Equals(c[0], s.Yol, StringComparison.OrdinalIgnoreCase) && (!konfigle || string.IsNullOrEmpty(s.Konfig) || c[1] == s.Konfig)))
+                    l.Add(kv.Key);
+            return l;
+        }
+
+        /// <summary>Parçada yeni konfigürasyon var mı; parça salt okunur açılıp okunur.</summary>
+        static bool KonfigVar(ISldWorks sw, SacSatir s)
+        {
+            bool acikti;
+            var p = Dalsario.Cekirdek.Sw.Ac(sw, s.Yol, out acikti);
+            try { return Array.Exists((p.GetConfigurationNames() as string[]) ?? new string[0], k => string.Equals(k, s.YeniKonfig, StringComparison.OrdinalIgnoreCase)); }
+            finally { if (!acikti) sw.CloseDoc(p.GetTitle()); }
+        }
+
+        /// <summary>Montajın doğrudan altında bu parçanın bu konfigürasyonla geçen bileşenlerini yeni konfigürasyona
+        /// çevirir.</summary>
+        static void Degistir(Component2 ust, SacSatir s)
+        {
             foreach (object o in (ust.GetChildren() as object[]) ?? new object[0])
             {
                 var c = (Component2)o;
                 if (string.Equals(c.GetPathName(), s.Yol, StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(s.Konfig) || c.ReferencedConfiguration == s.Konfig))
-                { c.ReferencedConfiguration = s.YeniKonfig; n++; }
+                    c.ReferencedConfiguration = s.YeniKonfig;
             }
-            return n;
         }
     }
 }
