@@ -66,9 +66,10 @@ namespace Dalsario.Islevler
                 { s.Sonuc = "parça ya da montaj SolidWorks'te açık; adını değiştirmek için önce kapatın"; continue; }
                 string salt = yer.Find(y => !Yazilabilir(y));
                 if (salt != null) { s.Sonuc = Path.GetFileNameWithoutExtension(salt) + " montajı salt okunur; ad değiştirilmedi"; continue; }
+                if (yer.Count == 0) { s.Sonuc = "montajdaki başvuru güncellenemedi; ad değiştirilmedi"; continue; }
                 File.Move(s.Yol, s.YeniYol);
                 var yapilan = yer.FindAll(y => sw.ReplaceReferencedDocument(y, s.Yol, s.YeniYol));
-                if (yer.Count == 0 || yapilan.Count < yer.Count)
+                if (yapilan.Count < yer.Count)
                 {
                     foreach (string y in yapilan) sw.ReplaceReferencedDocument(y, s.YeniYol, s.Yol);
                     File.Move(s.YeniYol, s.Yol);
@@ -104,9 +105,15 @@ namespace Dalsario.Islevler
         {
             var l = new List<string>();
             foreach (var kv in agac)
-                if (kv.Value.Exists(c => string.Equals(c[0], s.Yol, StringComparison.OrdinalIgnoreCase) && (!konfigle || string.IsNullOrEmpty(s.Konfig) || c[1] == s.Konfig)))
+                if (kv.Value.Exists(c => Eslesir(c[0], c[1], s, konfigle)))
                     l.Add(kv.Key);
             return l;
+        }
+
+        /// <summary>Bileşen bu satırın parçası mı (konfigle ise satırın konfigürasyonuyla da; satırda konfigürasyon yoksa hepsi).</summary>
+        static bool Eslesir(string yol, string konfig, SacSatir s, bool konfigle)
+        {
+            return string.Equals(yol, s.Yol, StringComparison.OrdinalIgnoreCase) && (!konfigle || string.IsNullOrEmpty(s.Konfig) || konfig == s.Konfig);
         }
 
         /// <summary>Parçada yeni konfigürasyon var mı; parça salt okunur açılıp okunur.</summary>
@@ -125,7 +132,7 @@ namespace Dalsario.Islevler
             foreach (object o in (ust.GetChildren() as object[]) ?? new object[0])
             {
                 var c = (Component2)o;
-                if (string.Equals(c.GetPathName(), s.Yol, StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(s.Konfig) || c.ReferencedConfiguration == s.Konfig))
+                if (Eslesir(c.GetPathName(), c.ReferencedConfiguration, s, true))
                     c.ReferencedConfiguration = s.YeniKonfig;
             }
         }
