@@ -47,6 +47,9 @@ namespace Dalsario.Tests
             Assert.True(File.Exists(Path.Combine(k, "konveyor", "RECETE_konveyor.xls")));
             Assert.True(File.Exists(Path.Combine(k, "konveyor", "STOK_KARTLARI.xls")));
             Assert.Contains("Stok kartı  : 7 yeni | 0 zaten var", ozet);
+            byte[] xls = File.ReadAllBytes(Path.Combine(k, "konveyor", "RECETE_konveyor.xls"));
+            var xf = Enumerable.Range(0, xls.Length - 4).Where(i => xls[i] == 0xE0 && xls[i + 1] == 0 && xls[i + 2] == 0x14 && xls[i + 3] == 0).ToList();
+            Assert.Equal(0x12, xls[xf[16] + 10]);                                               // koyu başlık (XF 16) ortalı
             var kutuk = (object[])new JavaScriptSerializer().DeserializeObject(File.ReadAllText(Path.Combine(veri, "stok_master.json")));
             Assert.Equal(new[] { "151.0042.00.R01", "151.0043.00.R01", "150.01.002", "150.02.010", "150.09.001", "151.0045.00.R01", "150.01.003" },
                 kutuk.Select(r => (string)((object[])r)[0]));
@@ -57,8 +60,13 @@ namespace Dalsario.Tests
         [Fact]
         public void Islem_kurallari_kod_pdm_birlestirme_hammadde_miktari_ve_not()
         {
-            var islem = new Islem(Kurallar.Load(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "veri"), "kurallar.json"))) { Aaro = new Dictionary<string, string[]>() };
-            islem.Run(Bom.Select(r => { var o = new object[51]; for (int j = 0; j < r.Length; j++) o[j] = Py.Cell(r[j], j == 1); return o; }).ToList());
+            Func<string[][], Islem> calistir = bom =>
+            {
+                var i = new Islem(Kurallar.Load(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "veri"), "kurallar.json"))) { Aaro = new Dictionary<string, string[]>() };
+                i.Run(bom.Select(r => { var o = new object[51]; for (int j = 0; j < r.Length; j++) o[j] = Py.Cell(r[j], j == 1); return o; }).ToList());
+                return i;
+            };
+            var islem = calistir(Bom);
             var satir = islem.RecipeData.Select(s => s.V).ToList();
             Assert.Equal("42.R01", islem.Sonuc.ReceteKodu);
             Assert.DoesNotContain(satir, v => (string)v[3] == "151.9999");                       // PDM adlı satır
@@ -71,6 +79,8 @@ namespace Dalsario.Tests
             Assert.Contains("UYARI: Muhasebe kırılımı bilinmiyor: 150.09.001 → DİĞER HAMMADDELER yazıldı", islem.Sonuc.Notlar);
             Assert.Equal("HAMMADDE - SAC", islem.StockData.Single(s => s.Code == "150.01.002").V[16]);
             Assert.Equal("PROFİL", islem.StockData.Single(s => s.Code == "150.02.010").V[18]);    // Malzeme Grubu, Kod2 ile aynı yazım
+            var yazili = calistir(new[] { Bom[0], R("1.1", "150.09.001", "CIVATA M8X30", "1,5", "HAMMADDE"), R("1.2", "150.09.001", "CIVATA M8X30", "2,5", "HAMMADDE") });
+            Assert.Equal(4.0, yazili.RecipeData.Single(s => s.Code == "150.09.001").V[5]);     // yazı olarak sayılar toplanır
         }
 
         [Fact]

@@ -237,10 +237,14 @@ namespace ErpRecete
             if (recipeIndex.TryGetValue(key, out int ei))
             {
                 object[] ex = RecipeData[ei].V;
-                // Empty or falsy quantities count as 0 before summing; a number and a string mixed
-                // leave the existing value unchanged.
+                // Empty or falsy quantities count as 0 before summing, and text that reads as a
+                // number ("2,5" or "2.5") counts as that number; other text mixed with a number
+                // leaves the existing value unchanged.
                 object na = (Py.Truthy(ex[5])) ? ex[5] : (object)0.0;
                 object ma = (Py.Truthy(r[5])) ? r[5] : (object)0.0;
+                double sayi;
+                if (na is string && double.TryParse(((string)na).Replace(',', '.'), System.Globalization.NumberStyles.Float, Py.Inv, out sayi)) na = sayi;
+                if (ma is string && double.TryParse(((string)ma).Replace(',', '.'), System.Globalization.NumberStyles.Float, Py.Inv, out sayi)) ma = sayi;
                 if (!(na is string) && !(ma is string)) ex[5] = Py.Num2(na) + Py.Num2(ma);
                 else if (na is string && ma is string) ex[5] = (string)na + (string)ma;
                 mergeLog.Add("   seviye " + Py.Str(r[2]) + "  " + Py.Str(r[3]) + "  " + Py.Str(r[4]) +

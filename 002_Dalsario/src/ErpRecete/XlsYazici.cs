@@ -74,9 +74,8 @@ namespace ErpRecete {
       int align = (center ? 2 : 1) | (wrap ? 8 : 0) | 16;   // + VALIGN_CENTER
       uint border1 = 0x20401111, border2 = 0x04002040;      // ince kenarlıklar
       const int noRight = 0x2080;
-      // Bold styles drop the thin borders and use only the align value 32, so a bold cell ignores
-      // the center and wrap flags.
-      if (bold) { align = 32; border1 = 0; border2 = 0x04000000; }
+      // Bold styles drop the thin borders and keep the alignment.
+      if (bold) { border1 = 0; border2 = 0x04000000; }
       xfs.Add(XfRec(f, 1, align, 0x7C, border1, border2, bg | noRight));
       int x = xfs.Count - 1;
       xfCache[key] = x;

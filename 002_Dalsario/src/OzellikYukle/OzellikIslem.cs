@@ -48,6 +48,7 @@ namespace OzellikYukle {
             string tplDir = Dalsario.Islevler.Yollar.OzellikSablonlari;
             bool overwrite = false, deep = false, list = false, printed = false;
 
+            try {
             for (int i = 0; i < args.Length; i++) {
                 string arg = args[i];
                 // --quiet is accepted but has no effect here, so it is not taken as a file name.
@@ -67,7 +68,6 @@ namespace OzellikYukle {
             }
             if (printed) return 0;
 
-            try {
                 if (string.IsNullOrEmpty(tplDir))
                     throw new Exception("Özel özellik şablonlarının klasörü seçilmemiş.\n"
                                         + "Ayarlar sayfasından klasörü seçin.");

@@ -30,6 +30,9 @@ namespace SacCikti
             bool dxf = false;
             bool dever = false;
             int limit = int.MaxValue;
+            int code = 0;
+            try
+            {
             for (int i = 0; i < args.Length; i++)
             {
                 string a = args[i];
@@ -47,9 +50,6 @@ namespace SacCikti
             // After an inspection the method returns 0 without checking the source or target and
             // without setting a summary.
             if (dever) return 0;
-            int code = 0;
-            try
-            {
                 if (src == null) throw new Exception("Kaynak klasör verilmedi.");
                 src = Path.GetFullPath(src);
                 // A single .sldprt file is accepted as the source as well as a folder. In that

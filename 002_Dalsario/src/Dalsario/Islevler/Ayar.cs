@@ -10,6 +10,8 @@ namespace Dalsario.Islevler
     public static class Ayar
     {
         private static Dictionary<string, string> d;
+        // The file exists but could not be read; it is then not written over.
+        private static bool okunamadi;
 
         private static string Dosya
         {
@@ -32,7 +34,7 @@ namespace Dalsario.Islevler
                         if (k > 0) d[s.Substring(0, k).Trim()] = s.Substring(k + 1);
                     }
             }
-            catch { }
+            catch { okunamadi = true; }
         }
 
         public static string Al(string ad, string varsayilan)
@@ -52,6 +54,7 @@ namespace Dalsario.Islevler
             // An unchanged value skips the file write.
             if (d.TryGetValue(ad, out eski) && eski == deger) return;
             d[ad] = deger;
+            if (okunamadi) return;
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Dosya));
@@ -59,7 +62,8 @@ namespace Dalsario.Islevler
                 foreach (KeyValuePair<string, string> k in d) satir.Add(k.Key + "=" + k.Value);
                 // Sorting keeps the file order stable between writes.
                 satir.Sort(StringComparer.OrdinalIgnoreCase);
-                // Write errors are ignored; the new value still holds in memory for this run.
+                // Write errors are ignored; the new value still holds in memory for this run, as it
+                // does when the file could not be read.
                 File.WriteAllLines(Dosya, satir.ToArray(), Encoding.UTF8);
             }
             catch { }

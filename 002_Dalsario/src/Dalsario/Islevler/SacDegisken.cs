@@ -317,7 +317,7 @@ namespace Dalsario.Islevler
                         return "\"" + f.Name + "\" unsuru değiştirilemedi";
                     // The K-factor is tried up to three ways, and the loop stops as soon as the
                     // value read back is within 0.00005. Attempt 0 edits the feature's existing
-                    // custom bend allowance. Attempt 1 sets the type and K-factor on the feature
+                    // custom bend allowance, and is skipped when it has none. Attempt 1 sets the type and K-factor on the feature
                     // itself. Attempt 2 builds a new custom bend allowance. Each attempt re-reads
                     // the definition after the previous ModifyDefinition.
                     for (int deneme = 0; deneme < 3 && !double.IsNaN(s.YeniK); deneme++)
@@ -328,6 +328,7 @@ namespace Dalsario.Islevler
                             // otherwise the feature's own KFactor is.
                             double okunan = cba != null && cba.Type == 2 ? cba.KFactor : d.KFactor;
                             if (Math.Abs(okunan - s.YeniK) < 0.00005) break;
+                            if (deneme == 0 && cba == null) continue;
                             try { d.SetOverrideDefaultParameter2(1, true); }
                             catch { }
                             if (deneme == 0 || deneme == 2)
