@@ -152,7 +152,10 @@ namespace Dalsario.Eklenti
             ModelDoc2 doc = sw.ActiveDoc as ModelDoc2;
             string yol = doc != null ? doc.GetPathName() : null;
             if (string.IsNullOrEmpty(yol)) { Calistir("sac"); return; }
-            Calistir("sac \"" + Path.GetDirectoryName(yol) + "\"");
+            string klasor = Path.GetDirectoryName(yol);
+            // A drive root ends with a backslash, which is doubled so that it does not escape the
+            // closing quote.
+            Calistir("sac \"" + klasor + (klasor.EndsWith("\\") ? "\\" : "") + "\"");
         }
 
         private void Calistir(string args)
@@ -165,7 +168,7 @@ namespace Dalsario.Eklenti
                 ProcessStartInfo bilgi = new ProcessStartInfo(exe, args);
                 // The tool is started directly as an executable rather than through the shell.
                 bilgi.UseShellExecute = false;
-                Process.Start(bilgi);
+                using (Process.Start(bilgi)) { }
             }
             catch (Exception e) { Uyar("Uygulama başlatılamadı:\n" + e.Message); }
         }
