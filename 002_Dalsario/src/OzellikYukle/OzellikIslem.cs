@@ -49,24 +49,24 @@ namespace OzellikYukle {
             bool overwrite = false, deep = false, list = false, printed = false;
 
             try {
-            for (int i = 0; i < args.Length; i++) {
-                string arg = args[i];
-                // --quiet is accepted but has no effect here, so it is not taken as a file name.
-                if (arg == "--quiet") continue;
-                if (arg == "--uzerine-yaz") overwrite = true;
-                else if (arg == "--alt") deep = true;
-                else if (arg == "--listele") list = true;
-                else if (arg == "--sablon" && i + 1 < args.Length) tplDir = args[++i];
-                else if (arg == "--oku" && i + 1 < args.Length) {
-                    // --oku reads a single template and prints it; after the argument loop, any
-                    // printing makes the method return before other files are processed or
-                    // checked.
-                    Print(ReadTemplate(Connect(), args[++i]));
-                    printed = true;
+                for (int i = 0; i < args.Length; i++) {
+                    string arg = args[i];
+                    // --quiet is accepted but has no effect here, so it is not taken as a file name.
+                    if (arg == "--quiet") continue;
+                    if (arg == "--uzerine-yaz") overwrite = true;
+                    else if (arg == "--alt") deep = true;
+                    else if (arg == "--listele") list = true;
+                    else if (arg == "--sablon" && i + 1 < args.Length) tplDir = args[++i];
+                    else if (arg == "--oku" && i + 1 < args.Length) {
+                        // --oku reads a single template and prints it; after the argument loop, any
+                        // printing makes the method return before other files are processed or
+                        // checked.
+                        Print(ReadTemplate(Connect(), args[++i]));
+                        printed = true;
+                    }
+                    else files.Add(arg);
                 }
-                else files.Add(arg);
-            }
-            if (printed) return 0;
+                if (printed) return 0;
 
                 if (string.IsNullOrEmpty(tplDir))
                     throw new Exception("Özel özellik şablonlarının klasörü seçilmemiş.\n"

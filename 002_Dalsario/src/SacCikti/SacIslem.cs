@@ -33,23 +33,23 @@ namespace SacCikti
             int code = 0;
             try
             {
-            for (int i = 0; i < args.Length; i++)
-            {
-                string a = args[i];
-                if (a == "--quiet") continue;
-                // The "--alt" switch only makes the folder search include subfolders. Whether PDFs
-                // are produced is controlled by "incl", which "--no-pdf" clears.
-                if (a == "--alt") pdf = true;
-                else if (a == "--no-pdf") incl = false;
-                else if (a == "--dxf") dxf = true;
-                else if (a == "--incele" && i + 1 < args.Length) { Inspect(args[++i]); dever = true; }
-                else if (a == "--limit" && i + 1 < args.Length) limit = int.Parse(args[++i]);
-                else if (a == "--out" && i + 1 < args.Length) dst = args[++i];
-                else if (src == null) src = a;
-            }
-            // After an inspection the method returns 0 without checking the source or target and
-            // without setting a summary.
-            if (dever) return 0;
+                for (int i = 0; i < args.Length; i++)
+                {
+                    string a = args[i];
+                    if (a == "--quiet") continue;
+                    // The "--alt" switch only makes the folder search include subfolders. Whether PDFs
+                    // are produced is controlled by "incl", which "--no-pdf" clears.
+                    if (a == "--alt") pdf = true;
+                    else if (a == "--no-pdf") incl = false;
+                    else if (a == "--dxf") dxf = true;
+                    else if (a == "--incele" && i + 1 < args.Length) { Inspect(args[++i]); dever = true; }
+                    else if (a == "--limit" && i + 1 < args.Length) limit = int.Parse(args[++i]);
+                    else if (a == "--out" && i + 1 < args.Length) dst = args[++i];
+                    else if (src == null) src = a;
+                }
+                // After an inspection the method returns 0 without checking the source or target and
+                // without setting a summary.
+                if (dever) return 0;
                 if (src == null) throw new Exception("Kaynak klasör verilmedi.");
                 src = Path.GetFullPath(src);
                 // A single .sldprt file is accepted as the source as well as a folder. In that

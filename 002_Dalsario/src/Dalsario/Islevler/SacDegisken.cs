@@ -317,9 +317,10 @@ namespace Dalsario.Islevler
                         return "\"" + f.Name + "\" unsuru değiştirilemedi";
                     // The K-factor is tried up to three ways, and the loop stops as soon as the
                     // value read back is within 0.00005. Attempt 0 edits the feature's existing
-                    // custom bend allowance, and is skipped when it has none. Attempt 1 sets the type and K-factor on the feature
-                    // itself. Attempt 2 builds a new custom bend allowance. Each attempt re-reads
-                    // the definition after the previous ModifyDefinition.
+                    // custom bend allowance, and is skipped when it has none. Attempt 1 sets the
+                    // type and K-factor on the feature itself. Attempt 2 builds a new custom bend
+                    // allowance. Each attempt re-reads the definition after the previous
+                    // ModifyDefinition.
                     for (int deneme = 0; deneme < 3 && !double.IsNaN(s.YeniK); deneme++)
                     {
                         d = (SheetMetalFeatureData)f.GetDefinition();
