@@ -114,7 +114,7 @@ namespace Dalsario
             sayfalar[12] = HakkindaSayfasi();
             // All pages are stacked in one panel and only visibility changes, so page state and
             // typed values survive switching.
-            foreach (var sw in sayfalar) { sw.Dock = DockStyle.Fill; sw.Visible = false; sayfaAlani.Controls.Add(sw); }
+            foreach (var sayfa in sayfalar) { sayfa.Dock = DockStyle.Fill; sayfa.Visible = false; sayfaAlani.Controls.Add(sayfa); }
 
             ic.Controls.Add(sayfaAlani);
             ic.Controls.Add(GunlukAlani());
@@ -286,21 +286,21 @@ namespace Dalsario
 
         private Panel ReceteSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "ERP Reçete", "Montaj ya da parçanın malzeme listesinden ERP stok kartı ve reçete Excel'i üretir.", 150);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "ERP Reçete", "Montaj ya da parçanın malzeme listesinden ERP stok kartı ve reçete Excel'i üretir.", 150);
             Etiket(kart, "Montaj ya da parça", 20, 18);
             Yol(kart, recDosya, 42, delegate { DosyaSec(recDosya, "Montaj ve parça|*.sldasm;*.sldprt"); });
             Surukle(recDosya.Kutu, delegate(string[] f) { recDosya.Deger = f[0]; });
             Onay(kart, recGorsel, "Parçaların (izometrik) ve teknik resimlerin görsellerini de kaydet", 20, 92, true);
             Ipucu(kart, "Dosya salt okunur açılır, kaydedilmez. Dosyayı kutuya sürükleyip bırakabilirsiniz.", 20, 118);
-            Calistir(sw, "Reçete Oluştur", 258, "recete");
-            return sw;
+            Calistir(sayfa, "Reçete Oluştur", 258, "recete");
+            return sayfa;
         }
 
         private Panel SacSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Sac DWG / PDF", "Klasördeki sac parçaların açınım çizimlerini ve teknik resim PDF'lerini toplu alır.", 218);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Sac DWG / PDF", "Klasördeki sac parçaların açınım çizimlerini ve teknik resim PDF'lerini toplu alır.", 218);
             Etiket(kart, "Sac parçaların klasörü (ya da tek bir parça)", 20, 18);
             Yol(kart, sacKaynak, 42, delegate { KlasorSec(sacKaynak, "Sac parçaların bulunduğu klasörü seçin"); });
             Surukle(sacKaynak.Kutu, delegate(string[] f) { sacKaynak.Deger = f[0]; });
@@ -311,14 +311,14 @@ namespace Dalsario
             Onay(kart, sacDxf, "DWG yerine DXF üret", 250, 164, false);
             Onay(kart, sacAlt, "Alt klasörleri de işle", 440, 164, false);
             Ipucu(kart, "Sac özelliği olmayan düz plakalarda en büyük yüzeyin dış hattı alınır.", 20, 190);
-            Calistir(sw, "DWG / PDF Al", 326, "sac");
-            return sw;
+            Calistir(sayfa, "DWG / PDF Al", 326, "sac");
+            return sayfa;
         }
 
         private Panel OzellikSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Özel Özellik", "Şablondaki eksik özel özellikleri kasadan alınmış dosyalara ekler; var olan değerlere dokunmaz.", 252);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Özel Özellik", "Şablondaki eksik özel özellikleri kasadan alınmış dosyalara ekler; var olan değerlere dokunmaz.", 252);
             Etiket(kart, "Dosyalar ve klasörler", 20, 18);
             var liste = new Panel { BackColor = Tema.GirdiCizgi, Padding = new Padding(1) };
             // The list width leaves room for the 134 px side buttons (YanDugme) plus margins.
@@ -359,14 +359,14 @@ namespace Dalsario
             Onay(kart, ozUzerine, "Var olan değerleri de şablondakiyle değiştir", 20, 204, false);
             Onay(kart, ozAlt, "Alt klasörleri de işle", 360, 204, false);
             Ipucu(kart, "Salt okunur (kasadan alınmamış) dosyalar atlanır. Dosyaları listeye sürükleyip bırakabilirsiniz.", 20, 226);
-            Calistir(sw, "Özellikleri Yükle", 360, "ozellik");
-            return sw;
+            Calistir(sayfa, "Özellikleri Yükle", 360, "ozellik");
+            return sayfa;
         }
 
         private Panel ParcaSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Parça Çiz", "Şekli seçin, ölçüleri milimetre olarak girin. Parça şablondan oluşturulur ve SolidWorks'te açık bırakılır.", 380);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Parça Çiz", "Şekli seçin, ölçüleri milimetre olarak girin. Parça şablondan oluşturulur ve SolidWorks'te açık bırakılır.", 380);
 
             Etiket(kart, "Şekil", 20, 18);
             pcSekil.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -436,14 +436,14 @@ namespace Dalsario
             // Setting the index raises the handler above, so it must be attached first to fill the
             // labels on start.
             pcSekil.SelectedIndex = 0;
-            Calistir(sw, "Parçayı Çiz", 488, "parca");
-            return sw;
+            Calistir(sayfa, "Parçayı Çiz", 488, "parca");
+            return sayfa;
         }
 
         private Panel MalzemeSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Malzeme Listesi", "Malzeme listesini seçtiğiniz sütunlarla ve görsellerle Excel'e yazar.", 300);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Malzeme Listesi", "Malzeme listesini seçtiğiniz sütunlarla ve görsellerle Excel'e yazar.", 300);
             Etiket(kart, "Montaj, parça ya da klasör", 20, 18);
             Kaynak(kart, mlKaynak, 42);
             Etiket(kart, "Kayıt klasörü", 20, 88);
@@ -467,14 +467,14 @@ namespace Dalsario
             Ipucu(kart, "Hazır sütunlar: Sıra, Görsel, Parça Adı, Konfigürasyon, Adet, Malzeme, Ağırlık, Toplam Ağırlık, Ölçü, Kalınlık, Tür, Seviye, Dosya Yolu", 20, 226);
             Ipucu(kart, "Bunların dışında yazdığınız her ad özel özellik sayılır (örnek: Urun_Kodu). Görsel istemiyorsanız \"Görsel\" sütununu silin.", 20, 246);
             Ipucu(kart, "Dosyalar salt okunur açılır, kaydedilmez.", 20, 270);
-            Calistir(sw, "Listeyi Oluştur", 408, "malzeme");
-            return sw;
+            Calistir(sayfa, "Listeyi Oluştur", 408, "malzeme");
+            return sayfa;
         }
 
         private Panel SacListesiSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Sac Listesi", "Sac parçaları kalınlık, malzeme, açınım ölçüsü, adet ve görselleriyle Excel'e listeler.", 218);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Sac Listesi", "Sac parçaları kalınlık, malzeme, açınım ölçüsü, adet ve görselleriyle Excel'e listeler.", 218);
             Etiket(kart, "Montaj, parça ya da klasör", 20, 18);
             Kaynak(kart, slKaynak, 42);
             Etiket(kart, "Kayıt klasörü", 20, 88);
@@ -483,15 +483,15 @@ namespace Dalsario
             Onay(kart, slGorsel, "Görselleri ekle", 300, 164, true);
             Onay(kart, slAlt, "Alt klasörleri de işle", 440, 164, false);
             Ipucu(kart, "Açınım ölçüsü için her parçanın açınımı alınır; parça başına birkaç saniye sürer. İkinci sayfada malzeme-kalınlık özeti bulunur.", 20, 190);
-            Calistir(sw, "Listeyi Oluştur", 326, "saclistesi");
-            return sw;
+            Calistir(sayfa, "Listeyi Oluştur", 326, "saclistesi");
+            return sayfa;
         }
 
         // ---- Sac Değişkenlerini Göster/Değiştir ----------------------------
         private Panel SacDegiskenSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Sac Değişkenleri", "Sac parçaları listeler; ad, konfigürasyon, kalınlık, büküm radyüsü ve K faktörünü tablodan değiştirirsiniz.", 372);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Sac Değişkenleri", "Sac parçaları listeler; ad, konfigürasyon, kalınlık, büküm radyüsü ve K faktörünü tablodan değiştirirsiniz.", 372);
             Etiket(kart, "Montaj, parça ya da klasör", 20, 18);
             Kaynak(kart, sdKaynak, 42);
 
@@ -542,9 +542,9 @@ namespace Dalsario
             kart.Controls.Add(cerceve);
 
             Ipucu(kart, "Ölçüler mm. Değiştirmek için hücreye çift tıklayın. Kaynak montajsa ad ve konfigürasyon montajda değişir. Yalnızca yazılabilir (kasadan alınmış) dosyalar değiştirilir ve kaydedilir; diğerleri atlanır.", 20, 340);
-            Calistir(sw, "Listele", 480, "sacdeg");
-            Calistir(sw, "Değişiklikleri Uygula", 480, "sacdeg-uygula", 230);
-            return sw;
+            Calistir(sayfa, "Listele", 480, "sacdeg");
+            Calistir(sayfa, "Değişiklikleri Uygula", 480, "sacdeg-uygula", 230);
+            return sayfa;
         }
 
         /// <summary>
@@ -731,8 +731,8 @@ namespace Dalsario
 
         private Panel NestingSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Nesting", "Sac parçaların açınımlarını malzeme ve kalınlığa göre gruplayıp plakalara yerleştirir.", 300);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Nesting", "Sac parçaların açınımlarını malzeme ve kalınlığa göre gruplayıp plakalara yerleştirir.", 300);
             Etiket(kart, "Montaj, parça ya da klasör", 20, 18);
             Kaynak(kart, nsKaynak, 42);
             Etiket(kart, "Kayıt klasörü", 20, 88);
@@ -748,14 +748,14 @@ namespace Dalsario
             Onay(kart, nsAlt, "Alt klasörleri de işle", 520, 222, false);
             Ipucu(kart, "Çıktı: her plaka için DXF, yerleşim resimli Excel raporu ve tek tek açınım DXF'leri.", 20, 250);
             Ipucu(kart, "Yerleşim, açınımı çevreleyen dikdörtgene göre yapılır; parçalar birbirinin girintisine yerleştirilmez.", 20, 270);
-            Calistir(sw, "Yerleştir", 408, "nesting");
-            return sw;
+            Calistir(sayfa, "Yerleştir", 408, "nesting");
+            return sayfa;
         }
 
         private Panel ProfilSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Profil Kesim", "Profil ve boruların kesim listesini çıkarır; stok boyuna en az fire verecek dizilişi hesaplar.", 280);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Profil Kesim", "Profil ve boruların kesim listesini çıkarır; stok boyuna en az fire verecek dizilişi hesaplar.", 280);
             Etiket(kart, "Montaj, parça ya da klasör", 20, 18);
             Kaynak(kart, prKaynak, 42);
             Etiket(kart, "Kayıt klasörü", 20, 88);
@@ -767,15 +767,15 @@ namespace Dalsario
             prUc = Kucuk(kart, "Uç payı (mm)", 596, 158, 116, "profil.uc", "0");
             Ipucu(kart, "Klasör verirseniz içindeki tüm parçalar profil sayılır ve adet dosya adındaki \"2 ADET\" yazımından alınır.", 20, 226);
             Ipucu(kart, "Uzunluk modelden ölçülür; kesit dosya adındaki \"40x40x2\" yazımından, yoksa modelden alınır. Açılı kesimler düz boy sayılır.", 20, 246);
-            Calistir(sw, "Kesim Listesi Al", 388, "profil");
-            Calistir(sw, "Optimizasyon Yap", 388, "profilopt", 230);
-            return sw;
+            Calistir(sayfa, "Kesim Listesi Al", 388, "profil");
+            Calistir(sayfa, "Optimizasyon Yap", 388, "profilopt", 230);
+            return sayfa;
         }
 
         private Panel DonusturSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Dönüştür", "Parça, montaj ve teknik resimleri toplu olarak başka dosya biçimlerine çevirir.", 290);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Dönüştür", "Parça, montaj ve teknik resimleri toplu olarak başka dosya biçimlerine çevirir.", 290);
             Etiket(kart, "Dosya ya da klasör", 20, 18);
             Kaynak(kart, dnKaynak, 42);
             Etiket(kart, "Kayıt klasörü", 20, 88);
@@ -798,8 +798,8 @@ namespace Dalsario
             Onay(kart, dnAlt, "Alt klasörleri de işle", 570, 216, false);
             Ipucu(kart, "STEP, IGES, Parasolid ve STL parça ve montajlara; PDF, DXF ve DWG teknik resimlere; PNG ve eDrawings hepsine uygulanır.", 20, 246);
             Ipucu(kart, "Dosyalar salt okunur açılır, kaydedilmez.", 20, 264);
-            Calistir(sw, "Dönüştür", 398, "donustur");
-            return sw;
+            Calistir(sayfa, "Dönüştür", 398, "donustur");
+            return sayfa;
         }
 
         // ---------------------------------------------------------------
@@ -910,8 +910,8 @@ namespace Dalsario
 
         private Panel ErpSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "ERP Bağlantı", "ERP'nizin web servisine bağlanır ve parçaların stok kodlarını ERP'de arar. Yalnızca okur; ERP'ye kayıt yazmaz.", 396);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "ERP Bağlantı", "ERP'nizin web servisine bağlanır ve parçaların stok kodlarını ERP'de arar. Yalnızca okur; ERP'ye kayıt yazmaz.", 396);
             // These boxes are only remembered settings (via their keys). The ERP job is expected
             // to read them through Islevler.Ayar, which is why AyarlariKaydet runs before each
             // start.
@@ -949,9 +949,9 @@ namespace Dalsario
             Hedef(kart, erHedef, 304, "erp.hedef");
             Ipucu(kart, "Erişim anahtarı bu bilgisayarda şifrelenerek saklanır ve yalnızca yukarıdaki adrese, https üzerinden gönderilir.", 20, 350);
             Ipucu(kart, "Yollar ERP'nizin servis belgesinden alınır. Örnek: /api/Stok?StokKodu={kod}", 20, 370);
-            Calistir(sw, "Bağlantıyı Sına", 504, "erp-sina");
-            Calistir(sw, "Stok Kodlarını Denetle", 504, "erp-denetle", 230);
-            return sw;
+            Calistir(sayfa, "Bağlantıyı Sına", 504, "erp-sina");
+            Calistir(sayfa, "Stok Kodlarını Denetle", 504, "erp-denetle", 230);
+            return sayfa;
         }
 
         private void AyarlariKaydet()
@@ -962,8 +962,8 @@ namespace Dalsario
 
         private Panel AyarlarSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Ayarlar", "Şablon ve klasör yolları. Değerler bu bilgisayarda, kullanıcıya özel saklanır.", 410);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Ayarlar", "Şablon ve klasör yolları. Değerler bu bilgisayarda, kullanıcıya özel saklanır.", 410);
             string[] etk = { "Malzeme listesi tablo şablonu (.sldbomtbt)  —  ERP Reçete", "Reçete veri klasörü (kurallar, stok ana verisi)  —  ERP Reçete", "Reçete çıktı klasörü  —  ERP Reçete", "Özel özellik şablonlarının klasörü (Parça.PRTDOT, Montaj.ASMDOT, Teknik Resim.DRWDOT)  —  Özel Özellik", "Parça şablonu (.prtdot); boşsa SolidWorks'ün varsayılanı  —  Parça Çiz" };
             string[] ay = { "sablon.bom", "recete.veri", "recete.cikti", "sablon.ozellik", "sablon.parca" };
             string[] ilk = { "", Islevler.Yollar.ReceteVeri, Islevler.Yollar.ReceteCikti, "", "" };
@@ -982,13 +982,13 @@ namespace Dalsario
                 g.Kutu.Leave += delegate { AyarlariKaydet(); };
             }
             Ipucu(kart, "Değişiklikler kutudan çıkınca ve işlem başlatılınca kaydedilir. Diğer sayfalardaki kayıt klasörleri ve sayısal değerler de hatırlanır.", 20, 374);
-            return sw;
+            return sayfa;
         }
 
         private Panel HakkindaSayfasi()
         {
-            Panel sw;
-            var kart = Sayfa(out sw, "Hakkında", "Sürüm ve lisans bilgileri.", 290);
+            Panel sayfa;
+            var kart = Sayfa(out sayfa, "Hakkında", "Sürüm ve lisans bilgileri.", 290);
             Etiket(kart, "Ürün", 20, 18);
             Deger(kart, "DALSARIO Tech  ·  sürüm " + Program.Surum + "  ·  © 2026 Deniz Yıldırım", 20, 38, Tema.Yazi);
 
@@ -1006,11 +1006,11 @@ namespace Dalsario
             {
                 // Re-read after every license upload so the status line reflects the new file.
                 var b = Lisanslama.Lisans.Oku();
-                bool yeil = b.Durum == Lisanslama.LisansDurumu.Gecerli;
+                bool gecerli = b.Durum == Lisanslama.LisansDurumu.Gecerli;
                 durumL.Text = b.Aciklama + (Lisanslama.Lisans.Zorunlu ? "" : "  ·  geliştirme sürümü, lisans denetimi kapalı");
                 // Colours: green when valid, red when invalid and licensing is enforced, normal
                 // text in development mode.
-                durumL.ForeColor = yeil ? Tema.Basari : (Lisanslama.Lisans.Zorunlu ? Tema.Hata : Tema.Yazi);
+                durumL.ForeColor = gecerli ? Tema.Basari : (Lisanslama.Lisans.Zorunlu ? Tema.Hata : Tema.Yazi);
                 dosyaL.Text = Lisanslama.Lisans.DosyaYolu;
             };
             goster();
@@ -1048,7 +1048,7 @@ namespace Dalsario
                 }
             };
             kart.Controls.Add(yukle);
-            return sw;
+            return sayfa;
         }
 
         private void OzEkle(string path) { if (!ozDosyalar.Items.Contains(path)) ozDosyalar.Items.Add(path); }
@@ -1187,13 +1187,13 @@ namespace Dalsario
 
             // Indexed like Komutlar and sayfalar. Pages that share the generic source/output
             // fields have entries here; null means the page is handled by the special cases below.
-            var gdr = new[] { null, mlKaynak, null, slKaynak, sdKaynak, nsKaynak, prKaynak, dnKaynak, null, null, erKaynak, null, null };
-            var hdf = new[] { null, mlHedef, null, slHedef, null, nsHedef, prHedef, dnHedef, null, null, erHedef, null, null };
+            var kaynaklar = new[] { null, mlKaynak, null, slKaynak, sdKaynak, nsKaynak, prKaynak, dnKaynak, null, null, erKaynak, null, null };
+            var hedefler = new[] { null, mlHedef, null, slHedef, null, nsHedef, prHedef, dnHedef, null, null, erHedef, null, null };
 
-            if (sekme >= 0 && gdr[sekme] != null)
+            if (sekme >= 0 && kaynaklar[sekme] != null)
             {
-                if (acik.Count > 0) gdr[sekme].Deger = acik[0];
-                if (cikti != null && hdf[sekme] != null) hdf[sekme].Deger = cikti;
+                if (acik.Count > 0) kaynaklar[sekme].Deger = acik[0];
+                if (cikti != null && hedefler[sekme] != null) hedefler[sekme].Deger = cikti;
                 // Among the generic pages, only sacdeg auto-starts, and only when a source was
                 // given. Listing is read-only, while the other commands need output settings
                 // checked by the user first.
@@ -1353,8 +1353,8 @@ namespace Dalsario
             }
             string[] args;
             Islev islev;
-            Action after = null;
-            bool after_her = false;
+            Action sonraki = null;
+            bool sonrakiHer = false;
             try
             {
                 // Apply is special. It takes the edited grid rows instead of CLI-style arguments,
@@ -1373,12 +1373,12 @@ namespace Dalsario
                     if (MessageBox.Show(this, sdIstek.Count + " parça değiştirilecek ve dosyalar KAYDEDİLECEK." +
                         (sdIstek.Exists(q => q.YeniAd != null) ? "\n\nAd değişikliği dosyanın adını değiştirir. Kasadaki dosyalarda PDM eski adı tanımaya devam eder; bu parçayı kullanan başka montajlar eski adı arar." : "") +
                         "\n\nDevam edilsin mi?", "DALSARIO Tech", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
-                    args = new string[0]; islev = SdUygulaIslev; after = SdUygulandi; after_her = true;
+                    args = new string[0]; islev = SdUygulaIslev; sonraki = SdUygulandi; sonrakiHer = true;
                 }
                 else
                 {
                     args = Argumanlar(komut);
-                    if (komut == "sacdeg") { islev = SdListeleIslev; after = SdDoldur; }
+                    if (komut == "sacdeg") { islev = SdListeleIslev; sonraki = SdDoldur; }
                     else islev = Program.IslevBul(komut == "profilopt" ? "profil" : (komut.StartsWith("erp-") ? "erp" : komut));
                     // A typed key is stored before the run and the box is cleared, so the plain
                     // key never stays in the UI. An empty box keeps the previously stored key.
@@ -1394,7 +1394,7 @@ namespace Dalsario
             }
             catch (Exception ex) { Durum(ex.Message, Tema.Hata); return; }
 
-            sonra = after; sonraHer = after_her;
+            sonra = sonraki; sonraHer = sonrakiHer;
             running = true;
             foreach (var b in calistirDugmeleri) b.Enabled = false;
             // Clears the previous run's log and folder link. The background job must not start
