@@ -157,7 +157,7 @@ namespace Dalsario.Cekirdek
             ParcaBilgi p = new ParcaBilgi();
             // Assemblies and other non-part documents get only mass, volume and custom properties;
             // sheet-metal and box reading need a part.
-            if (((IModelDoc2)model).GetType() != (int)swDocumentTypes_e.swDocPART)
+            if (model.GetType() != (int)swDocumentTypes_e.swDocPART)
             {
                 try
                 {
@@ -207,7 +207,7 @@ namespace Dalsario.Cekirdek
             try
             {
                 string kaynak;
-                p.Malzeme = (((PartDoc)(object)model).GetMaterialPropertyName2(konfig ?? "", out kaynak)) ?? "";
+                p.Malzeme = ((PartDoc)model).GetMaterialPropertyName2(konfig ?? "", out kaynak) ?? "";
             }
             catch { }
 
@@ -221,7 +221,7 @@ namespace Dalsario.Cekirdek
 
             try
             {
-                double[] kb = ((PartDoc)(object)model).GetPartBox(true) as double[];
+                double[] kb = ((PartDoc)model).GetPartBox(true) as double[];
                 if (kb != null)
                 {
                     // Box extents are stored as millimetre lengths sorted largest first, so
@@ -254,11 +254,11 @@ namespace Dalsario.Cekirdek
                     if (adlar == null) continue;
                     foreach (string ad in adlar)
                     {
-                        string ham, calk; bool bg, gq;
-                        m.Get6(ad, false, out ham, out calk, out bg, out gq);
+                        string ham, cozulmus; bool cozuldu, bagli;
+                        m.Get6(ad, false, out ham, out cozulmus, out cozuldu, out bagli);
                         // An empty evaluated value never replaces a non-empty one already read,
                         // but a new name is always recorded, even when empty.
-                        if (!string.IsNullOrEmpty(calk) || !b.Ozellik.ContainsKey(ad)) b.Ozellik[ad] = calk ?? "";
+                        if (!string.IsNullOrEmpty(cozulmus) || !b.Ozellik.ContainsKey(ad)) b.Ozellik[ad] = cozulmus ?? "";
                     }
                 }
                 catch { }

@@ -219,7 +219,7 @@ public static class SacListesi {
                 if (parcalar.Count == 0) throw new Exception("Kaynakta sac parça bulunamadı.");
                 parcalar.Sort(SacTopla.Sirala);
 
-                HashSet<string> gvulanilan = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                HashSet<string> kullanilan = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 if (gorsel) {
                     for (int i = 0; i < parcalar.Count; i++) {
                         // Images are keyed by file path, so a part file that appears more than
@@ -228,7 +228,7 @@ public static class SacListesi {
                         log("Görsel [" + (i + 1) + "/" + parcalar.Count + "] " + parcalar[i].Component.Ad);
                         try {
                             gorseller[parcalar[i].Component.Yol] = ErpRecete.Gorsel.Model(o.App, parcalar[i].Component.Yol,
-                                Path.Combine(outDir, "gorseller"), Ortak.Tekil(gvulanilan, parcalar[i].Component.Ad));
+                                Path.Combine(outDir, "gorseller"), Ortak.Tekil(kullanilan, parcalar[i].Component.Ad));
                         } catch (Exception ex) {
                             log("   görsel alınamadı: " + ex.Message);
                         }
@@ -248,7 +248,7 @@ public static class SacListesi {
                              "Adet", "K faktörü", "Büküm radyüsü (mm)", "Birim ağırlık (kg)", "Toplam ağırlık (kg)",
                              "Konfigürasyon", "Not" };
             // The image column is 19 wide with images and 3 without.
-            double[] gen = { 6, f(gorsel, 19), 46, 8, 22, 10, 12, 12, 7, 9, 11, 11, 12, 16, 34 };
+            double[] gen = { 6, GorselGenisligi(gorsel, 19), 46, 8, 22, 10, 12, 12, 7, 9, 11, 11, 12, 16, 34 };
             for (int i = 0; i < bas.Length; i++) { s.Yaz(3, i, bas[i], 1); s.Genislik(i, gen[i]); }
             s.Yukseklik(3, 32);
             s.BasligiDondur(4);
@@ -275,7 +275,7 @@ public static class SacListesi {
                 s.Yaz(r, 8, sp.Component.Adet, 3);
                 // Sheet parts show the K factor, or the bend type text when it is NaN; plates
                 // leave the cell blank.
-                s.Yaz(r, 9, sp.Tur == "Sac" ? (object)(double.IsNaN(sp.Bilgi.KFaktor) ? (object)sp.Bilgi.BukumTuru : (object)Math.Round(sp.Bilgi.KFaktor, 4)) : "", 3);
+                s.Yaz(r, 9, sp.Tur == "Sac" ? (double.IsNaN(sp.Bilgi.KFaktor) ? (object)sp.Bilgi.BukumTuru : Math.Round(sp.Bilgi.KFaktor, 4)) : "", 3);
                 s.Yaz(r, 10, sp.Tur == "Sac" ? (object)Math.Round(sp.Bilgi.Radyus, 3) : "", 3);
                 s.Yaz(r, 11, Math.Round(sp.Bilgi.Kutle, 3), 3);
                 s.Yaz(r, 12, Math.Round(sp.Bilgi.Kutle * sp.Component.Adet, 3), 3);
@@ -313,9 +313,9 @@ public static class SacListesi {
             XlsxYazici.Sayfa os = x.Ekle("Özet");
             os.Yaz(0, 0, "Malzeme ve kalınlığa göre özet — " + kokAd, 4);
             os.Yukseklik(0, 28);
-            string[] ob = { "Malzeme", "Kalınlık (mm)", "Parça çeşidi", "Toplam adet", "Toplam ağırlık (kg)", "Net alan (m²)" };
-            double[] og2 = { 30, 12, 12, 12, 16, 14 };
-            for (int i = 0; i < ob.Length; i++) { os.Yaz(2, i, ob[i], 1); os.Genislik(i, og2[i]); }
+            string[] ozetBas = { "Malzeme", "Kalınlık (mm)", "Parça çeşidi", "Toplam adet", "Toplam ağırlık (kg)", "Net alan (m²)" };
+            double[] ozetGen = { 30, 12, 12, 12, 16, 14 };
+            for (int i = 0; i < ozetBas.Length; i++) { os.Yaz(2, i, ozetBas[i], 1); os.Genislik(i, ozetGen[i]); }
             int or = 3;
             foreach (KeyValuePair<string, double[]> kv in ozet) {
                 string[] p = kv.Key.Split('\t');
@@ -347,7 +347,7 @@ public static class SacListesi {
             return 1;
         }
     }
-    static double f(bool gorsel, double goster) { return gorsel ? goster : 3; }
+    static double GorselGenisligi(bool gorsel, double goster) { return gorsel ? goster : 3; }
 }
 }  // namespace Dalsario.Islevler
 
