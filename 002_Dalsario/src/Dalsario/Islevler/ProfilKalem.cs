@@ -1,11 +1,5 @@
 using System.Collections.Generic;
-using System.Drawing.Printing;
-using System.IO.Compression;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
 
 namespace Dalsario.Islevler
 {
