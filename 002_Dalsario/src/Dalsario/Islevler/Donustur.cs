@@ -118,7 +118,7 @@ namespace Dalsario.Islevler {
             if (Sw.Tur(f) != swDocumentTypes_e.swDocDRAWING) ekle(Path.ChangeExtension(f, ".SLDDRW"));
         if (dosyalar.Count == 0) throw new Exception("Çevrilecek SolidWorks dosyası bulunamadı.");
 
-        ISldWorks obj = Sw.Baglan(log);
+        ISldWorks sw = Sw.Baglan(log);
         var sureOlcer = Stopwatch.StartNew();
         var sayilar = new int[Bicimler.Length];
         int atlanan = 0;
@@ -137,8 +137,8 @@ namespace Dalsario.Islevler {
           log("[" + (k + 1) + "/" + dosyalar.Count + "] " + Path.GetFileName(f));
           ModelDoc2 m = null; bool zatenAcikti = false;
           try {
-            m = Sw.Ac(obj, f, out zatenAcikti);
-            Sw.Etkinlestir(obj, m);
+            m = Sw.Ac(sw, f, out zatenAcikti);
+            Sw.Etkinlestir(sw, m);
             // Drawings and models keep separate name sets, so a part and its drawing may share a
             // base name; their outputs differ by extension, and PNG differs by the "_teknik_resim"
             // suffix.
@@ -153,12 +153,12 @@ namespace Dalsario.Islevler {
                 if (File.Exists(hedef)) File.Delete(hedef);
 
                 object veri = null;
-                if (bicim == "pdf") { ExportPdfData pd = (ExportPdfData)obj.GetExportFileData((int)swExportDataFileType_e.swExportPdfData); pd.SetSheets((int)swExportDataSheetsToExport_e.swExportData_ExportAllSheets, null); pd.ViewPdfAfterSaving = false; veri = pd; }
+                if (bicim == "pdf") { ExportPdfData pd = (ExportPdfData)sw.GetExportFileData((int)swExportDataFileType_e.swExportPdfData); pd.SetSheets((int)swExportDataSheetsToExport_e.swExportData_ExportAllSheets, null); pd.ViewPdfAfterSaving = false; veri = pd; }
 
                 // PNG is written by a separate routine that takes the file path rather than the
                 // open document, and success is judged only by the file existing.
                 if (bicim == "png") {
-                  ErpRecete.Gorsel.Dosya(obj, f, hedef);
+                  ErpRecete.Gorsel.Dosya(sw, f, hedef);
                   if (File.Exists(hedef)) sayilar[Array.IndexOf(Bicimler, bicim)]++;
                   else hatalar.Add(Path.GetFileName(f) + " → png");
                   continue;
@@ -180,7 +180,7 @@ namespace Dalsario.Islevler {
             // Documents that were already open before the run are left open; only those this loop
             // opened are closed, and close errors are ignored so the loop continues.
             if (m != null && !zatenAcikti) {
-              try { obj.CloseDoc(m.GetTitle()); } catch { }
+              try { sw.CloseDoc(m.GetTitle()); } catch { }
             }
           }
         }

@@ -74,10 +74,10 @@ namespace Dalsario.Islevler
         private static string Istek(string yol, out int durum, out long ms)
         {
             Uri u = Adres(yol);
-            // The 0x3000 value is outside the TLS enum names this framework version declares, so
-            // the combined assignment can throw; the fallback then adds TLS 1.2 alone, and any
-            // failure there is ignored so the request still goes out with the existing protocols.
-            try { ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12 | (SecurityProtocolType)0x3000; }
+            // A runtime without TLS 1.3 refuses the combined assignment, so it can throw; the
+            // fallback then adds TLS 1.2 alone, and any failure there is ignored so the request
+            // still goes out with the existing protocols.
+            try { ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13; }
             catch { try { ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12; } catch { } }
             HttpWebRequest r = (HttpWebRequest)WebRequest.Create(u);
             r.Method = "GET"; r.Accept = "application/json"; r.UserAgent = "DALSARIO";
@@ -227,18 +227,18 @@ namespace Dalsario.Islevler
 
                 if (komut != "denetle") throw new Exception("ERP komutu sina ya da denetle olmalı.");
 
-                string kod = Ayar.Al(StokAnahtar, "").Trim(); // sorgu yolu; {kod} yerine stok kodu konur
+                string stokYolu = Ayar.Al(StokAnahtar, "").Trim(); // sorgu yolu; {kod} yerine stok kodu konur
                 string kodAlan = Ayar.Al(AlanAnahtar, "").Trim();   // yanıtta stok kodunu taşıyan alan
                 string kodOzelligi = Ayar.Al(OzellikAnahtar, "").Trim(); // boşsa parçanın adı kullanılır
 
-                if (kod.Length == 0) throw new Exception("Stok sorgu yolu girilmemiş.");
+                if (stokYolu.Length == 0) throw new Exception("Stok sorgu yolu girilmemiş.");
                 // Without the {kod} placeholder every part would hit the same URL and get the same
                 // answer.
-                if (!kod.Contains("{kod}")) throw new Exception("Stok sorgu yolunda stok kodunun yerini gösteren {kod} bulunmalı.");
+                if (!stokYolu.Contains("{kod}")) throw new Exception("Stok sorgu yolunda stok kodunun yerini gösteren {kod} bulunmalı.");
                 if (kodAlan.Length == 0) throw new Exception("Yanıtta stok kodunu taşıyan alanın adı girilmemiş (örnek: StokKodu).");
                 // The query path is checked here before the SolidWorks session opens, so a bad
                 // address fails early instead of after reading every part.
-                Adres(kod); // yolu baştan doğrula
+                Adres(stokYolu); // yolu baştan doğrula
 
                 cikti = Ortak.Klasor(cikti);
 
@@ -258,10 +258,10 @@ namespace Dalsario.Islevler
                                 ModelDoc2 md = oturum.Model(b);
                                 // When the property is missing, the stock code is left empty and
                                 // counted as "stok kodu boş".
-                                ParcaBilgi bilgi = new ParcaBilgi(); bilgi = Sw.Oku(md, b.Konfig);
+                                ParcaBilgi bilgi = Sw.Oku(md, b.Konfig);
                                 // The stock-code property is looked up in the part's configuration
                                 // used in the assembly.
-                                string d2; sk = bilgi.Ozellik.TryGetValue(kodOzelligi, out d2) ? d2.Trim() : "";
+                                string deger; sk = bilgi.Ozellik.TryGetValue(kodOzelligi, out deger) ? deger.Trim() : "";
                             }
                             catch (Exception ex) { sk = ""; okuma = "parça okunamadı: " + ex.Message; }
                             // Each model is released right after it is read, so documents are not
@@ -290,7 +290,7 @@ namespace Dalsario.Islevler
                     int durum; long ms;
                     // The code is URL-escaped, so a code with "/" or spaces stays one path
                     // segment.
-                    string govde = Istek(kod.Replace("{kod}", Uri.EscapeDataString(sk)), out durum, out ms);
+                    string govde = Istek(stokYolu.Replace("{kod}", Uri.EscapeDataString(sk)), out durum, out ms);
                     if (durum == 0) throw new Exception("Sunucuya ulaşılamadı: " + govde);
                     string kar;
                     // A 404 on one code means no stock card for that code; an all-404 batch is
@@ -348,11 +348,11 @@ namespace Dalsario.Islevler
                     // Rows without "Var" sort first, then rows are ordered by part name.
                     if (ox != oy) return ox.CompareTo(oy); // yok/boş/hata üstte, iş orada
                     return string.Compare(x[1], y[1], StringComparison.CurrentCultureIgnoreCase); });
-                int satir = 4, i2 = 1;
+                int satir = 4, siraNo = 1;
                 foreach (string[] p in parcalar)
                 {
                     string kar = p[0].Length == 0 ? "" : sonuc[p[0]];
-                    s.Yaz(satir, 0, i2++, 3); s.Yaz(satir, 1, p[0], 5); s.Yaz(satir, 2, p[1], 2);
+                    s.Yaz(satir, 0, siraNo++, 3); s.Yaz(satir, 1, p[0], 5); s.Yaz(satir, 2, p[1], 2);
                     s.Yaz(satir, 3, int.Parse(p[2]), 3);
                     s.Yaz(satir, 4, kar.StartsWith("Hata") ? "Hata" : kar, 3);
                     // The "Hata: " prefix is six characters, so Substring(6) leaves just the
