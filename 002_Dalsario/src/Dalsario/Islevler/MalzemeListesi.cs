@@ -67,7 +67,7 @@ namespace Dalsario.Islevler
                     throw new Exception("Liste türü parca, ust ya da agac olmalı.");
 
                 // Sütunlar: belirteç (öz ya da özellik adı) + görünen başlık.
-                List<string> sutunlar = new List<string>(), baslik = new List<string>();
+                List<string> sutunlar = new List<string>(), kodlar = new List<string>();
                 foreach (string p in sutunSpec.Split(new[] { ',', ';' }))
                 {
                     string s = p.Trim();
@@ -79,22 +79,22 @@ namespace Dalsario.Islevler
                     if (ad == "RESIM" || ad == "FOTOGRAF") ad = "GORSEL";
                     if (ad == "GORSEL" && !gorsel) continue;
                     sutunlar.Add(s);
-                    baslik.Add(ad);
+                    kodlar.Add(ad);
                 }
                 if (sutunlar.Count == 0) throw new Exception("En az bir sütun girin.");
                 // Images are taken only when a picture column is actually left in the list.
-                gorsel = baslik.Contains("GORSEL");
+                gorsel = kodlar.Contains("GORSEL");
                 hedef = Ortak.Klasor(hedef);
 
                 // ---------------- bileşenler
 
                 List<Satir> satirlar = new List<Satir>();
-                Dictionary<string, string> pic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                Dictionary<string, string> gorseller = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 List<string> hatalar = new List<string>();
-                string ortak;
+                string kokAd;
                 using (Oturum o = new Oturum(kaynak, alt, log))
                 {
-                    ortak = Ortak.KaynakAdi(o.Kaynak);
+                    kokAd = Ortak.KaynakAdi(o.Kaynak);
                     List<Bilesen> liste = new List<Bilesen>();
                     if (tur == "parca" || !o.KaynakMontaj)
                         liste.AddRange(o.Parcalar);
@@ -167,12 +167,12 @@ namespace Dalsario.Islevler
                             say++;
                             // Pictures are keyed by file path, so configurations of one file share
                             // a single image.
-                            if (pic.ContainsKey(s.B.Yol)) continue;
+                            if (gorseller.ContainsKey(s.B.Yol)) continue;
                             log("Görsel [" + say + "/" + satirlar.Count + "] " + s.B.Ad);
                             // Tekil keeps image file names unique when several parts have the same
                             // name.
-                            try { pic[s.B.Yol] = ErpRecete.Gorsel.Model(o.App, s.B.Yol, Path.Combine(hedef, "gorseller"), Ortak.Tekil(kullan, s.B.Ad)); }
-                            catch (Exception z) { pic[s.B.Yol] = null; log("   görsel alınamadı: " + z.Message); }
+                            try { gorseller[s.B.Yol] = ErpRecete.Gorsel.Model(o.App, s.B.Yol, Path.Combine(hedef, "gorseller"), Ortak.Tekil(kullan, s.B.Ad)); }
+                            catch (Exception z) { gorseller[s.B.Yol] = null; log("   görsel alınamadı: " + z.Message); }
                         }
                     }
                 }
@@ -181,14 +181,14 @@ namespace Dalsario.Islevler
 
                 XlsxYazici x = new XlsxYazici();
                 XlsxYazici.Sayfa k = x.Ekle("Malzeme Listesi");
-                k.Yaz(0, 0, "Malzeme Listesi — " + ortak, 4);
+                k.Yaz(0, 0, "Malzeme Listesi — " + kokAd, 4);
                 k.Yukseklik(0, 28);
                 k.Yaz(1, 0, DateTime.Now.ToString("dd.MM.yyyy HH:mm") + "  ·  " + (tur == "parca" ? "yalnızca parçalar (toplam adet)" : tur == "ust" ? "üst seviye bileşenler" : "tüm seviyeler (girintili)"), 6);
                 for (int j = 0; j < sutunlar.Count; j++)
                 {
-                    k.Yaz(3, j, baslik[j] == "AGIRLIK" || baslik[j] == "TOPLAM AGIRLIK" ? sutunlar[j] + " (kg)"
-                        : baslik[j] == "OLCU" ? sutunlar[j] + " (mm)" : sutunlar[j], 1);
-                    k.Genislik(j, Genislik(baslik[j]));
+                    k.Yaz(3, j, kodlar[j] == "AGIRLIK" || kodlar[j] == "TOPLAM AGIRLIK" ? sutunlar[j] + " (kg)"
+                        : kodlar[j] == "OLCU" ? sutunlar[j] + " (mm)" : sutunlar[j], 1);
+                    k.Genislik(j, Genislik(kodlar[j]));
                 }
                 k.Yukseklik(3, 32);
                 k.BasligiDondur(4);
@@ -198,11 +198,11 @@ namespace Dalsario.Islevler
                 foreach (Satir s in satirlar)
                 {
                     ParcaBilgi bilgi = s.Bilgi;
-                    for (int j = 0; j < baslik.Count; j++)
+                    for (int j = 0; j < kodlar.Count; j++)
                     {
                         int tip = 3;
                         object deger;
-                        switch (baslik[j])
+                        switch (kodlar[j])
                         {
                             // Data starts on row 4, so the first row is numbered 1.
                             case "SIRA": deger = satir - 3; break;
@@ -230,9 +230,9 @@ namespace Dalsario.Islevler
                     }
                     string p;
                     // Rows with a picture are sized by the image; the rest get a fixed height.
-                    if (gorsel && pic.TryGetValue(s.B.Yol, out p) && p != null)
+                    if (gorsel && gorseller.TryGetValue(s.B.Yol, out p) && p != null)
                     {
-                        k.Resim(satir, baslik.IndexOf("GORSEL"), p, 124, 86);
+                        k.Resim(satir, kodlar.IndexOf("GORSEL"), p, 124, 86);
                     }
                     else k.Yukseklik(satir, 20);
                     adet += s.B.Adet;
@@ -242,14 +242,14 @@ namespace Dalsario.Islevler
                     satir++;
                 }
 
-                string dosya = Path.Combine(hedef, "MALZEME_LISTESI_" + Ortak.GuvenliAd(ortak) + ".xlsx");
+                string dosya = Path.Combine(hedef, "MALZEME_LISTESI_" + Ortak.GuvenliAd(kokAd) + ".xlsx");
                 // The path Kaydet returns is used, because it may differ from the one requested.
                 dosya = x.Kaydet(dosya);
 
                 // Hiçbir parçada bulunmayan özel özellik sütunları (yazım hatası olabilir).
                 List<string> yok = new List<string>();
-                for (int j = 0; j < baslik.Count; j++)
-                    if (Genislik(baslik[j]) == 22 && baslik[j] != "MALZEME" && baslik[j] != "KONFIGURASYON")
+                for (int j = 0; j < kodlar.Count; j++)
+                    if (Genislik(kodlar[j]) == 22 && kodlar[j] != "MALZEME" && kodlar[j] != "KONFIGURASYON")
                     {
                         string ozAd = sutunlar[j];
                         // A property that is present but empty counts as not found.

@@ -81,7 +81,7 @@ namespace Dalsario.Islevler
                 // numbering, so numbers stay continuous.
                 parcalar.RemoveAll(sp => sp.Cizim == null);
                 if (parcalar.Count == 0) throw new Exception("Kaynakta açınımı alınabilen sac parça bulunamadı.");
-                parcalar.Sort(new Comparison<SacParca>(SacTopla.Sirala));
+                parcalar.Sort(SacTopla.Sirala);
 
                 var gruplar = new List<Grup>();
                 foreach (var sp in parcalar)
@@ -99,7 +99,7 @@ namespace Dalsario.Islevler
                 // and the Parts sheet.
                 for (int i = 0; i < parcalar.Count; i++) numara[parcalar[i]] = i + 1;
                 var yerlesen = new Dictionary<SacParca, int>();
-                var plakaasmayan = new List<string>();
+                var plakayaSigmayan = new List<string>();
                 int plakaSay = 0;
                 var dosyalar = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -158,7 +158,7 @@ namespace Dalsario.Islevler
                         if (!oldu)
                         {
                             var etiket = sp.Component.Ad + " (" + Sw.Mm(Math.Round(sp.Cizim.En, 1)) + " × " + Sw.Mm(Math.Round(sp.Cizim.Boy, 1)) + " mm)";
-                            if (!plakaasmayan.Contains(etiket)) plakaasmayan.Add(etiket);
+                            if (!plakayaSigmayan.Contains(etiket)) plakayaSigmayan.Add(etiket);
                         }
                         else
                         {
@@ -216,10 +216,10 @@ namespace Dalsario.Islevler
                                 // The preview maps plate length onto 1380 px, which is the bitmap
                                 // width less a 10 px border on each side. Y is flipped because the
                                 // bitmap's origin is at the top and the DXF's is at the bottom.
-                                var fark = 1380.0 / uz;
+                                var olcek = 1380.0 / uz;
                                 var sf = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
                                 foreach (var y in lev.Yerler)
-                                    grf.DrawString(y.No.ToString(), f, b, (float)(10 + (y.X + y.W / 2) * fark), (float)(bmp.Height - 10 - (y.Y + y.H / 2) * fark), sf);
+                                    grf.DrawString(y.No.ToString(), f, b, (float)(10 + (y.X + y.W / 2) * olcek), (float)(bmp.Height - 10 - (y.Y + y.H / 2) * olcek), sf);
                             }
                             yer.Resim(sayfaSira, 0, bmp, 1040, 2000);
                         }
@@ -266,7 +266,7 @@ namespace Dalsario.Islevler
                 sb.AppendLine("Yerleşen parça : " + toplamYerlesen + " / " + toplamIstek + " adet (" + parcalar.Count + " çeşit, " + gruplar.Count + " malzeme-kalınlık grubu)");
                 sb.AppendLine("Plaka          : " + plakaSay + " adet (" + Sw.Mm(uz) + " × " + Sw.Mm(kisa) + " mm)");
                 sb.Append("Rapor          : " + Path.GetFileName(xlsx));
-                SacDegisken.Liste(sb, "Plakaya sığmayan parçalar", plakaasmayan);
+                SacDegisken.Liste(sb, "Plakaya sığmayan parçalar", plakayaSigmayan);
                 SacDegisken.Liste(sb, "Açınımı alınamayan / sorunlu parçalar", uyarilar);
                 sb.Append("\n\nKlasör: " + cikis);
                 summary = sb.ToString();
