@@ -81,7 +81,7 @@ namespace Dalsario.Islevler
         private static void Olc(Body2 body, out double uzunluk, out string kesit)
         {
             double[] birKenar = null; double enIri = 0;
-            var dikey = new List<double[]>(); var uzunlar = new List<double>();
+            var yonler = new List<double[]>(); var uzunlar = new List<double>();
             foreach (Edge e in (body.GetEdges() as object[]) ?? new object[0])
             {
                 Curve c = e.GetCurve() as Curve;
@@ -99,14 +99,14 @@ namespace Dalsario.Islevler
                 {
                     continue;
                 }
-                dikey.Add(b); uzunlar.Add(u);
+                yonler.Add(b); uzunlar.Add(u);
                 if (u > enIri) { enIri = u; birKenar = b; }   // en uzun düz kenar boy eksenidir
             }
 
             // Düz kenarı olmayan gövdede (boru) eksen en geniş silindirik yüzeyden, çap da
             // silindirlerin en büyük yarıçapından alınır.
-            double kapOran = 0, enGeniş = 0; double[] kapEksen = birKenar;
-            if (kapEksen == null)
+            double enBuyukCap = 0, enGenis = 0; double[] eksen = birKenar;
+            if (eksen == null)
             {
                 foreach (Face2 f in (body.GetFaces() as object[]) ?? new object[0])
                 {
@@ -117,48 +117,48 @@ namespace Dalsario.Islevler
                         continue;
                     }
                     double[] kp = (double[])s.CylinderParams;   // x0,y0,z0,xe,ye,ze,yarıçap
-                    if (f.GetArea() > enGeniş)
+                    if (f.GetArea() > enGenis)
                     {
-                        enGeniş = f.GetArea();
-                        kapEksen = Birim(new[] { kp[3], kp[4], kp[5] });
+                        enGenis = f.GetArea();
+                        eksen = Birim(new[] { kp[3], kp[4], kp[5] });
                     }
                     // kp[6] is the radius in metres. ×2000 turns it into a diameter in mm, for
                     // example 0.0508 gives 101.6.
-                    if (kp[6] * 2000 > kapOran)
+                    if (kp[6] * 2000 > enBuyukCap)
                     {
-                        kapOran = kp[6] * 2000;
+                        enBuyukCap = kp[6] * 2000;
                     }
                 }
             }
             // Neither a straight edge nor a cylinder gives an axis. Length 0 is returned, and the
             // caller reports the body as unmeasurable.
-            if (kapEksen == null)
+            if (eksen == null)
             {
                 uzunluk = 0;
                 kesit = "?";
                 return;
             }
 
-            uzunluk = Olcu(body, kapEksen);
+            uzunluk = Olcu(body, eksen);
 
             // Boru: kesit = çap.
-            if (kapOran > 0 && dikey.Count == 0)
+            if (enBuyukCap > 0 && yonler.Count == 0)
             {
-                kesit = "Ø" + Sw.Mm(Math.Round(kapOran, 1));
+                kesit = "Ø" + Sw.Mm(Math.Round(enBuyukCap, 1));
                 return;
             }
 
             // Kesit yönü: eksene dik en uzun düz kenar; yoksa eksene dik herhangi bir yön.
             double uzak = 0; double[] kesitKenari = null;
-            for (int i = 0; i < dikey.Count; i++)
+            for (int i = 0; i < yonler.Count; i++)
             {
                 // The dot product with the axis is below 0.01, so the edge is within about 0.6° of
                 // perpendicular.
-                double c = Math.Abs(dikey[i][0] * kapEksen[0] + dikey[i][1] * kapEksen[1] + dikey[i][2] * kapEksen[2]);
+                double c = Math.Abs(yonler[i][0] * eksen[0] + yonler[i][1] * eksen[1] + yonler[i][2] * eksen[2]);
                 if (c < 0.01 && uzunlar[i] > uzak)
                 {
                     uzak = uzunlar[i];
-                    kesitKenari = dikey[i];
+                    kesitKenari = yonler[i];
                 }
             }
             if (kesitKenari == null)
@@ -166,16 +166,16 @@ namespace Dalsario.Islevler
                 // If no edge is perpendicular, any perpendicular direction is built by crossing
                 // the axis with the X axis. The Y axis is used instead when the axis is nearly X,
                 // to avoid a near-zero cross product.
-                var g = Math.Abs(kapEksen[0]) < 0.9 ? new[] { 1.0, 0, 0 } : new[] { 0.0, 1, 0 };
-                kesitKenari = Birim(new[] { g[1] * kapEksen[2] - g[2] * kapEksen[1],
-                                            g[2] * kapEksen[0] - g[0] * kapEksen[2],
-                                            g[0] * kapEksen[1] - g[1] * kapEksen[0] });
+                var g = Math.Abs(eksen[0]) < 0.9 ? new[] { 1.0, 0, 0 } : new[] { 0.0, 1, 0 };
+                kesitKenari = Birim(new[] { g[1] * eksen[2] - g[2] * eksen[1],
+                                            g[2] * eksen[0] - g[0] * eksen[2],
+                                            g[0] * eksen[1] - g[1] * eksen[0] });
             }
             // The second section direction is axis × first direction, so the two span the plane of
             // the section.
-            double[] kesitKenari2 = Birim(new[] { kapEksen[1] * kesitKenari[2] - kapEksen[2] * kesitKenari[1],
-                                                  kapEksen[2] * kesitKenari[0] - kapEksen[0] * kesitKenari[2],
-                                                  kapEksen[0] * kesitKenari[1] - kapEksen[1] * kesitKenari[0] });
+            double[] kesitKenari2 = Birim(new[] { eksen[1] * kesitKenari[2] - eksen[2] * kesitKenari[1],
+                                                  eksen[2] * kesitKenari[0] - eksen[0] * kesitKenari[2],
+                                                  eksen[0] * kesitKenari[1] - eksen[1] * kesitKenari[0] });
             double u1 = Math.Round(Olcu(body, kesitKenari), 1);
             double u2 = Math.Round(Olcu(body, kesitKenari2), 1);
             // The larger size is written first, so the same section gives one key whatever its
@@ -203,12 +203,12 @@ namespace Dalsario.Islevler
         // pencerede görünen liste kaydedilen xlsx'le birebir aynı olur.
         public static List<ProfilKalem> Topla(string kaynak, bool alt, string anahtar, bool hepsi, Action<string> log, List<string> hata, out string ad)
         {
-            var eşleme = new List<string>();
+            var anahtarlar = new List<string>();
             foreach (var k in (anahtar ?? VarsayilanAnahtar).Split(new[] { ',', ';' }))
             {
                 if (k.Trim().Length > 0)
                 {
-                    eşleme.Add(Sade(k.Trim()));
+                    anahtarlar.Add(Sade(k.Trim()));
                 }
             }
 
@@ -227,7 +227,7 @@ namespace Dalsario.Islevler
                     sayi++;
                     try
                     {
-                        bool esleme = eşleme.Exists(s => Sade(b.Ad).Contains(s));
+                        bool esleme = anahtarlar.Exists(s => Sade(b.Ad).Contains(s));
                         // Outside an assembly, every part is treated as matching, so the keyword
                         // and weldment checks filter only assembly members.
                         if (!hepsi && !tekEsleme && !esleme && !o.KaynakMontaj)
@@ -464,30 +464,30 @@ namespace Dalsario.Islevler
                             }
                         }
                     }
-                    int j2 = bos;
-                    // Pick the largest reachable fill at or below bos. If none is reachable, j2
+                    int toplam = bos;
+                    // Pick the largest reachable fill at or below bos. If none is reachable, toplam
                     // reaches 0 and nothing is added.
-                    while (j2 > 0 && !olusur[j2])
+                    while (toplam > 0 && !olusur[toplam])
                     {
-                        j2--;
+                        toplam--;
                     }
-                    var se = new List<int>();
-                    while (j2 > 0)
+                    var secilen = new List<int>();
+                    while (toplam > 0)
                     {
-                        se.Add(secim[j2]);
+                        secilen.Add(secim[toplam]);
                         // Walk back through the recorded items. Each step subtracts that item's
                         // rounded size until the sum reaches 0.
-                        j2 -= boyut[secim[j2]];
+                        toplam -= boyut[secim[toplam]];
                     }
                     // Indices are removed from the highest down, so the earlier positions in kalan
                     // stay valid.
-                    se.Sort();
+                    secilen.Sort();
 
-                    for (int k = se.Count - 1; k >= 0; k--)
+                    for (int k = secilen.Count - 1; k >= 0; k--)
                     {
-                        c.Kesim.Add(kalan[se[k]]);
-                        c.Dolu += kalan[se[k]] + testere;
-                        kalan.RemoveAt(se[k]);
+                        c.Kesim.Add(kalan[secilen[k]]);
+                        c.Dolu += kalan[secilen[k]] + testere;
+                        kalan.RemoveAt(secilen[k]);
                     }
                     // Cuts stay longest first. The plan text groups adjacent equal lengths, and
                     // the drawing lays them out in this order.
@@ -516,9 +516,9 @@ namespace Dalsario.Islevler
                 g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
                 // Pixels per mm: 1044 px across the whole stock length. With boy 6000 that is
                 // about 0.174 px/mm.
-                double ol = (en - solBosluk - 10) / boy;
+                double olcek = (en - solBosluk - 10) / boy;
 
-                using (var biçim = new StringFormat { Alignment = StringAlignment.Center,
+                using (var hizalama = new StringFormat { Alignment = StringAlignment.Center,
                                                       LineAlignment = StringAlignment.Center,
                                                       FormatFlags = StringFormatFlags.NoWrap })
                 for (int i = 0; i < cubuklar.Count; i++)
@@ -528,14 +528,14 @@ namespace Dalsario.Islevler
                     g.DrawString(c.Tekrar + " ×", font, Brushes.Black, 4, y + 6);
                     // The whole bar is filled in the waste colour first. The cuts are painted over
                     // it, so what stays visible is the end margins, kerfs and the leftover.
-                    g.FillRectangle(atik, solBosluk, y, (float)(boy * ol), yukseklik - 10);
+                    g.FillRectangle(atik, solBosluk, y, (float)(boy * olcek), yukseklik - 10);
 
                     // Drawing starts after the first end margin. Each cut advances by its length
                     // plus one kerf.
                     double x = uc;
                     foreach (double k in c.Kesim)
                     {
-                        var dikd = new RectangleF((float)(solBosluk + x * ol), y, (float)(k * ol), yukseklik - 10);
+                        var dikd = new RectangleF((float)(solBosluk + x * olcek), y, (float)(k * olcek), yukseklik - 10);
                         g.FillRectangle(dolgu, dikd);
                         g.DrawRectangle(kalem, dikd.X, dikd.Y, dikd.Width, dikd.Height);
                         string yaz = k.ToString("0.#", Sw.Tr);
@@ -543,11 +543,11 @@ namespace Dalsario.Islevler
                         // pieces stay unlabelled rather than overflowing.
                         if (g.MeasureString(yaz, font).Width < dikd.Width - 2)
                         {
-                            g.DrawString(yaz, font, Brushes.Black, dikd, biçim);
+                            g.DrawString(yaz, font, Brushes.Black, dikd, hizalama);
                         }
                         x += k + testere;
                     }
-                    g.DrawRectangle(iz, solBosluk, y, (float)(boy * ol), yukseklik - 10);
+                    g.DrawRectangle(iz, solBosluk, y, (float)(boy * olcek), yukseklik - 10);
                 }
             }
             return img;
@@ -639,14 +639,14 @@ namespace Dalsario.Islevler
                 liste.Yukseklik(0, 28);
                 liste.Yaz(1, 0, DateTime.Now.ToString("dd.MM.yyyy HH:mm"), 6);
 
-                string[] başlık = {
+                string[] baslik = {
                     "Sıra", "Profil", "Malzeme", "Uzunluk (mm)", "Adet",
                     "Toplam uzunluk (mm)", "Parça adı", "Birim ağırlık (kg)", "Toplam ağırlık (kg)", "Not",
                 };
                 double[] gen = { 6, 16, 22, 12, 8, 14, 50, 11, 12, 22 };
-                for (int i = 0; i < başlık.Length; i++)
+                for (int i = 0; i < baslik.Length; i++)
                 {
-                    liste.Yaz(3, i, başlık[i], 1);
+                    liste.Yaz(3, i, baslik[i], 1);
                     liste.Genislik(i, gen[i]);
                 }
                 liste.Yukseklik(3, 32);
@@ -694,7 +694,7 @@ namespace Dalsario.Islevler
 
                 XlsxYazici.Sayfa optsayfa = optimize ? x.Ekle("Optimizasyon") : null;
                 int sr = 0, ozr = 3;
-                int boysayi = 0; double fireMm = 0, toplamalan = 0;
+                int boysayi = 0; double fireMm = 0, toplamStokBoyu = 0;
                 var sigmayan = new List<string>();
                 if (optimize)
                 {
@@ -711,13 +711,13 @@ namespace Dalsario.Islevler
 
                 foreach (var g in gruplar)
                 {
-                    double uz = 0, a = 0;
+                    double uz = 0, kutle = 0;
                     int adet = 0;
                     var parcalar = new List<double>();
                     foreach (ProfilKalem k in g.Value)
                     {
                         uz += k.Uzunluk * k.Adet;
-                        a += k.Kutle * k.Adet;
+                        kutle += k.Kutle * k.Adet;
                         adet += k.Adet;
                         // Each unit is expanded into its own piece for packing. A line with Adet 5
                         // adds five lengths.
@@ -732,7 +732,7 @@ namespace Dalsario.Islevler
                     ozet.Yaz(ozr, 3, Math.Round(uz / 1000, 2), 3);
                     if (!optimize)
                     {
-                        ozet.Yaz(ozr, 4, a > 0 ? Math.Round(a, 2) : (object)"", 3);
+                        ozet.Yaz(ozr, 4, kutle > 0 ? Math.Round(kutle, 2) : (object)"", 3);
                         ozr++;
                         continue;
                     }
@@ -740,21 +740,21 @@ namespace Dalsario.Islevler
                     var sigmayanlar = new List<double>();
                     var cubuklar = Diz(parcalar, boy, testere, uc, sigmayanlar);
                     int boyAdet = 0;
-                    double kullanılan = 0;
+                    double kullanilan = 0;
                     foreach (Cubuk c in cubuklar)
                     {
                         boyAdet += c.Tekrar;
                         foreach (double p in c.Kesim)
                         {
-                            kullanılan += p * c.Tekrar;
+                            kullanilan += p * c.Tekrar;
                         }
                     }
                     // Waste covers everything not in a cut, including kerfs and end margins.
                     // Pieces that did not fit are counted neither here nor in boyAdet.
-                    double fire = boyAdet * boy - kullanılan;
+                    double fire = boyAdet * boy - kullanilan;
                     boysayi += boyAdet;
                     fireMm += fire;
-                    toplamalan += boyAdet * boy;
+                    toplamStokBoyu += boyAdet * boy;
                     foreach (double p in sigmayanlar)
                     {
                         sigmayan.Add(g.Key + ": " + Sw.Mm(p) + " mm");
@@ -763,7 +763,7 @@ namespace Dalsario.Islevler
                     ozet.Yaz(ozr, 4, boyAdet, 3);
                     ozet.Yaz(ozr, 5, Math.Round(fire / 1000, 2), 3);
                     ozet.Yaz(ozr, 6, boyAdet > 0 ? Math.Round(100 * fire / (boyAdet * boy), 1) : (object)"", 3);
-                    ozet.Yaz(ozr, 7, a > 0 ? Math.Round(a, 2) : (object)"", 3);
+                    ozet.Yaz(ozr, 7, kutle > 0 ? Math.Round(kutle, 2) : (object)"", 3);
                     ozr++;
 
                     // Bu profilin kesim planı (liste ve şema)
@@ -777,7 +777,7 @@ namespace Dalsario.Islevler
                     foreach (Cubuk c in cubuklar)
                     {
                         var bicim = new StringBuilder();
-                        double sürü = 0;
+                        double kesimToplami = 0;
                         for (int i = 0; i < c.Kesim.Count;)
                         {
                             int j = i;
@@ -794,17 +794,17 @@ namespace Dalsario.Islevler
                             bicim.Append((j - i > 1 ? (j - i) + " × " : "") + c.Kesim[i].ToString("0.#", Sw.Tr));
                             for (int t = i; t < j; t++)
                             {
-                                sürü += c.Kesim[t];
+                                kesimToplami += c.Kesim[t];
                             }
                             i = j;
                         }
                         optsayfa.Yaz(sr, 0, c.Tekrar, 3);
                         optsayfa.Yaz(sr, 1, bicim.ToString(), 2);
-                        optsayfa.Yaz(sr, 2, Math.Round(sürü, 1), 3);
+                        optsayfa.Yaz(sr, 2, Math.Round(kesimToplami, 1), 3);
                         // The leftover is the length after the cuts, one kerf per cut and both end
                         // margins. It is clamped to 0, because the capacity formula allows one
                         // kerf fewer than this counts.
-                        optsayfa.Yaz(sr, 3, Math.Max(0, Math.Round(boy - sürü - c.Kesim.Count * testere - 2 * uc, 1)), 3);
+                        optsayfa.Yaz(sr, 3, Math.Max(0, Math.Round(boy - kesimToplami - c.Kesim.Count * testere - 2 * uc, 1)), 3);
                         sr++;
                     }
 
@@ -833,7 +833,7 @@ namespace Dalsario.Islevler
                 if (optimize)
                 {
                     s.AppendLine("Gereken    : " + boysayi + " boy (" + Sw.Mm(boy) + " mm), fire "
-                        + (toplamalan > 0 ? (100 * fireMm / toplamalan).ToString("0.#", Sw.Tr) : "0") + " %");
+                        + (toplamStokBoyu > 0 ? (100 * fireMm / toplamStokBoyu).ToString("0.#", Sw.Tr) : "0") + " %");
                 }
                 s.Append("Dosya      : " + Path.GetFileName(hedef));
                 SacDegisken.Liste(s, "Stok boyuna sığmayan parçalar", sigmayan);
