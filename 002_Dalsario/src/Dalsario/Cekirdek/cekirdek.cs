@@ -188,7 +188,7 @@ namespace Dalsario.Cekirdek
                     // The API gives metres; values are stored in millimetres, so 0.002 becomes 2.
                     p.Kalinlik = sd.Thickness * 1000.0;
                     p.Radyus = sd.BendRadius * 1000.0;
-                    CustomBendAllowance cba = sd.GetCustomBendAllowance() as CustomBendAllowance;
+                    CustomBendAllowance cba = sd.GetCustomBendAllowance();
                     // A custom bend allowance, when present, overrides the feature's own type and
                     // K-factor.
                     int tur = cba != null ? cba.Type : sd.BendAllowanceType;

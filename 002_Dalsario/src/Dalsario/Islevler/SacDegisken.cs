@@ -119,8 +119,8 @@ namespace Dalsario.Islevler
                 if (s.SacDegisti)
                     try
                     {
-                        string hazir = Ayarla(sw, s);
-                        if (hazir != null) { s.Sonuc = hazir; hata.Add(ad + " (" + hazir + ")"); log(ad + ": " + hazir); }
+                        string sorun = Ayarla(sw, s);
+                        if (sorun != null) { s.Sonuc = sorun; hata.Add(ad + " (" + sorun + ")"); log(ad + ": " + sorun); }
                         else log(ad + ": sac değişkenleri güncellendi ve kaydedildi");
                     }
                     catch (Exception e)
@@ -155,8 +155,8 @@ namespace Dalsario.Islevler
                         }
                         else
                         {
-                            string hazir = TekBasina(sw, s);
-                            if (hazir != null) { s.Sonuc = hazir; hata.Add(ad + " (" + hazir + ")"); log(ad + ": " + hazir); }
+                            string sorun = TekBasina(sw, s);
+                            if (sorun != null) { s.Sonuc = sorun; hata.Add(ad + " (" + sorun + ")"); log(ad + ": " + sorun); }
                             else log(ad + ": " + (s.YeniAd != null ? "adı \"" + s.YeniAd + "\" yapıldı" : "konfigürasyon \"" + s.YeniKonfig + "\" yapıldı") + (s.Not != null ? " — " + s.Not : ""));
                         }
                     }
@@ -218,8 +218,8 @@ namespace Dalsario.Islevler
             // After the move, the reference inside the moved drawing is pointed from the old part
             // path to the new one. For example, Bracket.SLDDRW becomes NewBracket.SLDDRW and
             // references NewBracket.SLDPRT.
-            bool olcu = sw.ReplaceReferencedDocument(hedef, eski, yeni);
-            return olcu ? "teknik resim de yeni ada taşındı"
+            bool guncellendi = sw.ReplaceReferencedDocument(hedef, eski, yeni);
+            return guncellendi ? "teknik resim de yeni ada taşındı"
                         : "teknik resim yeni ada taşındı ama parça başvurusu güncellenemedi";
         }
 
@@ -255,12 +255,12 @@ namespace Dalsario.Islevler
             if (sw.GetOpenDocumentByName(s.Yol) != null)
                 return "parça SolidWorks'te açık; adını değiştirmek için önce kapatın";
             File.Move(s.Yol, s.YeniYol);
-            string dk;
-            try { dk = ResimGuncelle(sw, s.Yol, s.YeniYol); }
-            catch (Exception e) { dk = "teknik resim güncellenemedi: " + e.Message; }
+            string resimNotu;
+            try { resimNotu = ResimGuncelle(sw, s.Yol, s.YeniYol); }
+            catch (Exception e) { resimNotu = "teknik resim güncellenemedi: " + e.Message; }
             // The note is set even when the move and drawing update both succeed, because
             // assemblies using the part still point to the old name.
-            s.Not = (dk != null ? dk + "; " : "") + "bu parçayı kullanan montajlar eski adı arar";
+            s.Not = (resimNotu != null ? resimNotu + "; " : "") + "bu parçayı kullanan montajlar eski adı arar";
             return null;
         }
 
@@ -324,27 +324,27 @@ namespace Dalsario.Islevler
                     for (int deneme = 0; deneme < 3 && !double.IsNaN(s.YeniK); deneme++)
                     {
                         d = (SheetMetalFeatureData)f.GetDefinition();
-                            var cba = d.GetCustomBendAllowance();
-                            // When the custom allowance's Type is 2, its K-factor is compared;
-                            // otherwise the feature's own KFactor is.
-                            double okunan = cba != null && cba.Type == 2 ? cba.KFactor : d.KFactor;
-                            if (Math.Abs(okunan - s.YeniK) < 0.00005) break;
-                            if (deneme == 0 && cba == null) continue;
-                            try { d.SetOverrideDefaultParameter2(1, true); }
-                            catch { }
-                            if (deneme == 0 || deneme == 2)
-                            {
-                                var cb = deneme == 0 ? d.GetCustomBendAllowance()
-                                                     : (CustomBendAllowance)o.FeatureManager.CreateCustomBendAllowance();
-                                cb.Type = (int)swBendAllowances_e.swBendAllowanceKFactor;
-                                cb.KFactor = s.YeniK;
-                                d.SetCustomBendAllowance(cb);
-                            }
-                            else
-                            {
-                                d.BendAllowanceType = (int)swBendAllowances_e.swBendAllowanceKFactor;
-                                d.KFactor = s.YeniK;
-                            }
+                        var cba = d.GetCustomBendAllowance();
+                        // When the custom allowance's Type is 2, its K-factor is compared;
+                        // otherwise the feature's own KFactor is.
+                        double okunan = cba != null && cba.Type == 2 ? cba.KFactor : d.KFactor;
+                        if (Math.Abs(okunan - s.YeniK) < 0.00005) break;
+                        if (deneme == 0 && cba == null) continue;
+                        try { d.SetOverrideDefaultParameter2(1, true); }
+                        catch { }
+                        if (deneme == 0 || deneme == 2)
+                        {
+                            var cb = deneme == 0 ? d.GetCustomBendAllowance()
+                                                 : o.FeatureManager.CreateCustomBendAllowance();
+                            cb.Type = (int)swBendAllowances_e.swBendAllowanceKFactor;
+                            cb.KFactor = s.YeniK;
+                            d.SetCustomBendAllowance(cb);
+                        }
+                        else
+                        {
+                            d.BendAllowanceType = (int)swBendAllowances_e.swBendAllowanceKFactor;
+                            d.KFactor = s.YeniK;
+                        }
                         f.ModifyDefinition(d, o, null);
                     }
                 }
@@ -352,18 +352,18 @@ namespace Dalsario.Islevler
                 // actually holds, not what was requested.
                 o.ForceRebuild3(false);
 
-                var sonu = Dalsario.Cekirdek.Sw.Oku(o, s.Konfig);
+                var sonuc = Dalsario.Cekirdek.Sw.Oku(o, s.Konfig);
                 var uyari = new List<string>();
                 // Thickness and radius allow 0.0005 mm of difference. For example, 1.5004 passes
                 // for a requested 1.5, and 1.501 does not.
-                if (!double.IsNaN(s.YeniKalinlik) && Math.Abs(sonu.Kalinlik - s.YeniKalinlik) > 0.0005)
-                    uyari.Add("kalınlık " + Dalsario.Cekirdek.Sw.Mm(sonu.Kalinlik));
-                if (!double.IsNaN(s.YeniRadyus) && Math.Abs(sonu.Radyus - s.YeniRadyus) > 0.0005)
-                    uyari.Add("radyus " + Dalsario.Cekirdek.Sw.Mm(sonu.Radyus));
+                if (!double.IsNaN(s.YeniKalinlik) && Math.Abs(sonuc.Kalinlik - s.YeniKalinlik) > 0.0005)
+                    uyari.Add("kalınlık " + Dalsario.Cekirdek.Sw.Mm(sonuc.Kalinlik));
+                if (!double.IsNaN(s.YeniRadyus) && Math.Abs(sonuc.Radyus - s.YeniRadyus) > 0.0005)
+                    uyari.Add("radyus " + Dalsario.Cekirdek.Sw.Mm(sonuc.Radyus));
                 // Written as !(x < tol) so that a NaN K-factor read back also counts as a
                 // mismatch.
-                if (!double.IsNaN(s.YeniK) && !(Math.Abs(sonu.KFaktor - s.YeniK) < 0.00005))
-                    uyari.Add("K faktörü " + sonu.KFaktor.ToString("0.###", Dalsario.Cekirdek.Sw.Tr)
+                if (!double.IsNaN(s.YeniK) && !(Math.Abs(sonuc.KFaktor - s.YeniK) < 0.00005))
+                    uyari.Add("K faktörü " + sonuc.KFaktor.ToString("0.###", Dalsario.Cekirdek.Sw.Tr)
                               + " — bu parçada K faktörü program üzerinden değiştirilemiyor");
                 // The original active configuration is restored before saving, so the file is
                 // saved with the configuration it had. This also happens when a warning stops the

@@ -76,10 +76,10 @@ namespace Dalsario.Islevler
                     s.Sonuc = "montajdaki başvuru güncellenemedi; ad değiştirilmedi";
                     continue;
                 }
-                string dk;
-                try { dk = ResimGuncelle(sw, s.Yol, s.YeniYol); }
-                catch (Exception e) { dk = "teknik resim güncellenemedi: " + e.Message; }
-                s.Not = (dk != null ? dk + "; " : "") + string.Join(", ", yer.ConvertAll(Path.GetFileNameWithoutExtension).ToArray())
+                string resimNotu;
+                try { resimNotu = ResimGuncelle(sw, s.Yol, s.YeniYol); }
+                catch (Exception e) { resimNotu = "teknik resim güncellenemedi: " + e.Message; }
+                s.Not = (resimNotu != null ? resimNotu + "; " : "") + string.Join(", ", yer.ConvertAll(Path.GetFileNameWithoutExtension).ToArray())
                         + (yer.Count > 1 ? " montajları" : " montajı") + " yeni adı kullanıyor; bu parçayı kullanan diğer montajlar eski adı arar";
                 log(Path.GetFileNameWithoutExtension(s.Yol) + ": adı \"" + s.YeniAd + "\" yapıldı");
             }
