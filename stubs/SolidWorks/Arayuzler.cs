@@ -289,14 +289,12 @@ namespace SolidWorks.Interop.sldworks
 
 namespace SolidWorks.Interop.swconst
 {
-    public enum swBendAllowanceType_e { swBendAllowanceBendTable = 1, swBendAllowanceKFactor = 2, swBendAllowanceDirect = 3, swBendAllowanceDeduction = 4 }
-    public enum swBendAllowances_e { swBendAllowanceBendTable = 1, swBendAllowanceKFactor = 2, swBendAllowanceDirect = 3, swBendAllowanceDeduction = 4 }
+    public enum swBendAllowanceTypes_e { swBendAllowanceBendTable = 1, swBendAllowanceKFactor = 2, swBendAllowanceDirect = 3, swBendAllowanceDeduction = 4 }
     public enum swBodyType_e { swSolidBody = 0 }
     public enum swBomType_e { swBomType_TopLevelOnly = 1, swBomType_PartsOnly = 2, swBomType_Indented = 3 }
     public enum swCustomInfoGetResult_e { swCustomInfoGetResult_CachedValue = 0, swCustomInfoGetResult_ResolvedValue = 1, swCustomInfoGetResult_NotPresent = 2 }
     public enum swEndConditions_e { swEndCondBlind = 0, swEndCondThroughAll = 1, swEndCondMidPlane = 6 }
     public enum swExportDataFileType_e { swExportPdfData = 1 }
-    public enum swExportFileData_e { swExportPdfData = 1 }
     public enum swExportDataSheetsToExport_e { swExportData_ExportAllSheets = 1, swExportData_ExportCurrentSheet = 2 }
     public enum swExportToDWG_e { swExportToDWG_ExportSheetMetal = 1, swExportToDWG_ExportSelectedFacesOrLoops = 2 }
     public enum swRebuildOnActivation_e { swUserDecision = 0, swDontRebuildActiveDoc = 1, swRebuildActiveDoc = 2 }

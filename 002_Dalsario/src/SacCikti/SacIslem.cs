@@ -459,7 +459,7 @@ namespace SacCikti
             ModelDoc2 dwg = Open(sw, drwPath, swDocumentTypes_e.swDocDRAWING, out wasOpen);
             try
             {
-                ExportPdfData data = (ExportPdfData)sw.GetExportFileData((int)swExportFileData_e.swExportPdfData);
+                ExportPdfData data = (ExportPdfData)sw.GetExportFileData((int)swExportDataFileType_e.swExportPdfData);
                 // Only the current sheet of the drawing goes into the PDF.
                 data.SetSheets((int)swExportDataSheetsToExport_e.swExportData_ExportCurrentSheet, null);
                 data.ViewPdfAfterSaving = false;

@@ -194,10 +194,10 @@ namespace Dalsario.Cekirdek
                     int tur = cba != null ? cba.Type : sd.BendAllowanceType;
                     switch (tur)
                     {
-                        case (int)swBendAllowanceType_e.swBendAllowanceKFactor: p.KFaktor = cba != null ? cba.KFactor : sd.KFactor; p.BukumTuru = "K faktörü"; break;
-                        case (int)swBendAllowanceType_e.swBendAllowanceBendTable: p.BukumTuru = "Büküm tablosu"; break;
-                        case (int)swBendAllowanceType_e.swBendAllowanceDirect: p.BukumTuru = "Büküm payı"; break;
-                        case (int)swBendAllowanceType_e.swBendAllowanceDeduction: p.BukumTuru = "Büküm kesintisi"; break;
+                        case (int)swBendAllowanceTypes_e.swBendAllowanceKFactor: p.KFaktor = cba != null ? cba.KFactor : sd.KFactor; p.BukumTuru = "K faktörü"; break;
+                        case (int)swBendAllowanceTypes_e.swBendAllowanceBendTable: p.BukumTuru = "Büküm tablosu"; break;
+                        case (int)swBendAllowanceTypes_e.swBendAllowanceDirect: p.BukumTuru = "Büküm payı"; break;
+                        case (int)swBendAllowanceTypes_e.swBendAllowanceDeduction: p.BukumTuru = "Büküm kesintisi"; break;
                         default: p.BukumTuru = "Diğer"; break;
                     }
                 }

@@ -325,9 +325,9 @@ namespace Dalsario.Islevler
                     {
                         d = (SheetMetalFeatureData)f.GetDefinition();
                         var cba = d.GetCustomBendAllowance();
-                        // When the custom allowance's Type is 2, its K-factor is compared;
+                        // A K-factor custom allowance has its own K-factor compared;
                         // otherwise the feature's own KFactor is.
-                        double okunan = cba != null && cba.Type == 2 ? cba.KFactor : d.KFactor;
+                        double okunan = cba != null && cba.Type == (int)swBendAllowanceTypes_e.swBendAllowanceKFactor ? cba.KFactor : d.KFactor;
                         if (Math.Abs(okunan - s.YeniK) < 0.00005) break;
                         if (deneme == 0 && cba == null) continue;
                         try { d.SetOverrideDefaultParameter2(1, true); }
@@ -336,13 +336,13 @@ namespace Dalsario.Islevler
                         {
                             var cb = deneme == 0 ? d.GetCustomBendAllowance()
                                                  : o.FeatureManager.CreateCustomBendAllowance();
-                            cb.Type = (int)swBendAllowances_e.swBendAllowanceKFactor;
+                            cb.Type = (int)swBendAllowanceTypes_e.swBendAllowanceKFactor;
                             cb.KFactor = s.YeniK;
                             d.SetCustomBendAllowance(cb);
                         }
                         else
                         {
-                            d.BendAllowanceType = (int)swBendAllowances_e.swBendAllowanceKFactor;
+                            d.BendAllowanceType = (int)swBendAllowanceTypes_e.swBendAllowanceKFactor;
                             d.KFactor = s.YeniK;
                         }
                         f.ModifyDefinition(d, o, null);
