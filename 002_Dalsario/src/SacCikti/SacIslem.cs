@@ -25,10 +25,10 @@ namespace SacCikti
             sink = logSink;
             summary = "";
             string src = null, dst = null;
-            bool pdf = false;
-            bool incl = true;
+            bool alt = false;
+            bool pdf = true;
             bool dxf = false;
-            bool dever = false;
+            bool incelendi = false;
             int limit = int.MaxValue;
             int code = 0;
             try
@@ -38,18 +38,18 @@ namespace SacCikti
                     string a = args[i];
                     if (a == "--quiet") continue;
                     // The "--alt" switch only makes the folder search include subfolders. Whether PDFs
-                    // are produced is controlled by "incl", which "--no-pdf" clears.
-                    if (a == "--alt") pdf = true;
-                    else if (a == "--no-pdf") incl = false;
+                    // are produced is controlled by "pdf", which "--no-pdf" clears.
+                    if (a == "--alt") alt = true;
+                    else if (a == "--no-pdf") pdf = false;
                     else if (a == "--dxf") dxf = true;
-                    else if (a == "--incele" && i + 1 < args.Length) { Inspect(args[++i]); dever = true; }
+                    else if (a == "--incele" && i + 1 < args.Length) { Inspect(args[++i]); incelendi = true; }
                     else if (a == "--limit" && i + 1 < args.Length) limit = int.Parse(args[++i]);
                     else if (a == "--out" && i + 1 < args.Length) dst = args[++i];
                     else if (src == null) src = a;
                 }
                 // After an inspection the method returns 0 without checking the source or target and
                 // without setting a summary.
-                if (dever) return 0;
+                if (incelendi) return 0;
                 if (src == null) throw new Exception("Kaynak klasör verilmedi.");
                 src = Path.GetFullPath(src);
                 // A single .sldprt file is accepted as the source as well as a folder. In that
@@ -61,7 +61,7 @@ namespace SacCikti
 
                 var parts = new List<string>();
                 if (tekParca) parts.Add(src);
-                else foreach (string f in Directory.GetFiles(src, "*.sldprt", pdf ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
+                else foreach (string f in Directory.GetFiles(src, "*.sldprt", alt ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
                 {
                     // Files whose name starts with "~$" are skipped.
                     if (Path.GetFileName(f).StartsWith("~$")) continue;
@@ -77,7 +77,7 @@ namespace SacCikti
                 if (parts.Count > limit) parts.RemoveRange(limit, parts.Count - limit);
                 Directory.CreateDirectory(dst);
 
-                summary = Run(parts, total, dst, incl, dxf) + "\n\nKlasör: " + dst;
+                summary = Run(parts, total, dst, pdf, dxf) + "\n\nKlasör: " + dst;
             }
             catch (Exception e)
             {
@@ -91,7 +91,7 @@ namespace SacCikti
         static string Run(List<string> parts, int total, string outDir, bool pdf, bool dxf)
         {
             ISldWorks sw = Connect();
-            var sw2 = Stopwatch.StartNew();
+            var sure = Stopwatch.StartNew();
             int okFlat = 0, okPlate = 0, okPdf = 0;
             string ext = dxf ? ".dxf" : ".dwg";
             string kind = dxf ? "DXF" : "DWG";
@@ -112,18 +112,18 @@ namespace SacCikti
                 {
                     // A failed export is retried once with the same arguments. Only the second
                     // result is counted.
-                    string fail = ExportFlat(sw, partPath, Path.Combine(outDir, baseName + ext), out string kd, out string warn);
+                    string fail = ExportFlat(sw, partPath, Path.Combine(outDir, baseName + ext), out string flatKind, out string warn);
                     if (fail != null)
                     {
                         Log("   ilk deneme olmadı (" + fail + "), yeniden deneniyor");
-                        fail = ExportFlat(sw, partPath, Path.Combine(outDir, baseName + ext), out kd, out warn);
+                        fail = ExportFlat(sw, partPath, Path.Combine(outDir, baseName + ext), out flatKind, out warn);
                     }
                     if (fail != null)
                     {
                         flatFail.Add(name + " (" + fail + ")");
                         Log("   çizim alınamadı: " + fail);
                     }
-                    else if (kd == "sac") okFlat++;
+                    else if (flatKind == "sac") okFlat++;
                     else
                     {
                         okPlate++;
@@ -162,7 +162,7 @@ namespace SacCikti
             sb.AppendLine("İşlenen parça : " + parts.Count + (total > parts.Count ? " (klasörde " + total + ")" : ""));
             sb.AppendLine(kind + "           : " + (okFlat + okPlate) + " (" + okFlat + " sac açınımı, " + okPlate + " düz plaka)");
             if (pdf) sb.AppendLine("PDF           : " + okPdf);
-            sb.Append("Süre          : " + (int)sw2.Elapsed.TotalSeconds + " sn");
+            sb.Append("Süre          : " + (int)sure.Elapsed.TotalSeconds + " sn");
             AppendList(sb, "Düz plaka olarak alındı ama KONTROL ET", suspect);
             AppendList(sb, kind + " alınamadı", flatFail);
             if (pdf) AppendList(sb, "Teknik resmi yok (PDF yok)", noDrw);
@@ -186,18 +186,18 @@ namespace SacCikti
             {
                 // Attaches to a running SolidWorks first. A new instance is started only when no
                 // running one is found.
-                ISldWorks s = (ISldWorks)Marshal.GetActiveObject("SldWorks.Application");
+                ISldWorks running = (ISldWorks)Marshal.GetActiveObject("SldWorks.Application");
                 Log("Çalışan SolidWorks'e bağlanıldı.");
-                return s;
+                return running;
             }
             catch (COMException) { }
             catch (NotImplementedException) { return new SldWorks(); }
             Type t = Type.GetTypeFromProgID("SldWorks.Application");
             if (t == null) throw new Exception("SolidWorks bu bilgisayarda kurulu görünmüyor.");
             Log("SolidWorks başlatılıyor...");
-            ISldWorks s2 = (ISldWorks)Activator.CreateInstance(t);
-            s2.Visible = true;
-            return s2;
+            ISldWorks app = (ISldWorks)Activator.CreateInstance(t);
+            app.Visible = true;
+            return app;
         }
 
         static ModelDoc2 Open(ISldWorks sw, string path, swDocumentTypes_e type, out bool wasOpen)
@@ -221,35 +221,35 @@ namespace SacCikti
             kind = "sac";
             warn = null;
             bool wasOpen;
-            ModelDoc2 m0 = Open(sw, partPath, swDocumentTypes_e.swDocPART, out wasOpen);
+            ModelDoc2 doc = Open(sw, partPath, swDocumentTypes_e.swDocPART, out wasOpen);
             try
             {
                 // Any old output is deleted first, so the File.Exists check below reflects this
                 // export only.
                 if (File.Exists(dwgPath)) File.Delete(dwgPath);
                 int e = 0;
-                sw.ActivateDoc3(m0.GetTitle(), false, (int)swRebuildOnActivation_e.swDontRebuildActiveDoc, ref e);
+                sw.ActivateDoc3(doc.GetTitle(), false, (int)swRebuildOnActivation_e.swDontRebuildActiveDoc, ref e);
                 bool ok;
-                if (IsSheetMetal(m0))
+                if (IsSheetMetal(doc))
                 {
-                    ok = ((PartDoc)m0).ExportToDWG2(dwgPath, partPath, (int)swExportToDWG_e.swExportToDWG_ExportSheetMetal,
-                        true, null, false, false, 5, null);
+                    ok = ((PartDoc)doc).ExportToDWG2(dwgPath, partPath, (int)swExportToDWG_e.swExportToDWG_ExportSheetMetal,
+                        true, null, false, false, SacSecenekleri, null);
                     return ok && File.Exists(dwgPath) ? null : "açınım dışa aktarılamadı";
                 }
                 // From here on the part has no FlatPattern feature, so the largest plate face is
                 // exported instead.
                 kind = "plaka";
                 double[] align;
-                string fail = SelectPlateFace(m0, out align, out warn, true);
+                string fail = SelectPlateFace(doc, out align, out warn, true);
                 if (fail != null) return fail;
-                ok = ((PartDoc)m0).ExportToDWG2(dwgPath, partPath, (int)swExportToDWG_e.swExportToDWG_ExportSelectedFacesOrLoops,
+                ok = ((PartDoc)doc).ExportToDWG2(dwgPath, partPath, (int)swExportToDWG_e.swExportToDWG_ExportSelectedFacesOrLoops,
                     true, align, false, false, 0, null);
                 // The face selected for the export is cleared so it does not carry over to the
                 // next step on this document.
-                m0.ClearSelection2(true);
+                doc.ClearSelection2(true);
                 return ok && File.Exists(dwgPath) ? null : "yüzey dışa aktarılamadı";
             }
-            finally { if (!wasOpen) sw.CloseDoc(m0.GetTitle()); }
+            finally { if (!wasOpen) sw.CloseDoc(doc.GetTitle()); }
         }
 
         /// <summary>
@@ -312,7 +312,7 @@ namespace SacCikti
             // The longest straight edge of the face sets the drawing x axis, so the outline comes
             // out aligned with that edge.
             double[] w = Unit(face.Normal), v = null, o = null;
-            double argV = 0;
+            double maxLen = 0;
             object[] edges = face.GetEdges() as object[];
             if (edges != null)
             {
@@ -323,7 +323,7 @@ namespace SacCikti
                     double[] p = e.GetCurveParams2();
                     double[] d = { p[3] - p[0], p[4] - p[1], p[5] - p[2] };
                     double len = Math.Sqrt(d[0] * d[0] + d[1] * d[1] + d[2] * d[2]);
-                    if (len > argV) { argV = len; v = Unit(d); o = new[] { p[0], p[1], p[2] }; }
+                    if (len > maxLen) { maxLen = len; v = Unit(d); o = new[] { p[0], p[1], p[2] }; }
                 }
             }
             double xMax, yMax, zMax, xMin, yMin, zMin;
