@@ -87,23 +87,22 @@ namespace Dalsario.Cekirdek {
                 } else if (tur == "ELLIPSE") {
                     DxfOge o = Yeni(p, bas, son, 'P');
                     double mx = D(p, bas, son, 10), my = D(p, bas, son, 20), ux = D(p, bas, son, 11), uy = D(p, bas, son, 21);
-                    double r = D(p, bas, son, 40), r2 = D(p, bas, son, 41);
-                    // Codes 41 and 42 are the start and end parameters, read here as r2 and t1.
+                    double oran = D(p, bas, son, 40), t0 = D(p, bas, son, 41);
+                    // Codes 41 and 42 are the start and end parameters, read here as t0 and t1.
                     // With no end parameter the curve runs a full turn. An end at or before the
                     // start is unwrapped by adding 2π.
                     double t1 = Var(p, bas, son, 42) ? D(p, bas, son, 42) : 2 * Math.PI;
-                    if (t1 <= r2) t1 += 2 * Math.PI;
+                    if (t1 <= t0) t1 += 2 * Math.PI;
                     o.Nokta = new List<double>();
                     // About one sample per π/32 of the parameter span, with at least 8 segments. A
                     // full ellipse gives 64 segments and 65 points.
-                    int ad = Math.Max(8, (int)Math.Ceiling((t1 - r2) / (Math.PI / 32)));
-                    for (int i = 0; i <= ad; i++) {
-                        double t = r2 + (t1 - r2) * i / ad;
+                    int adim = Math.Max(8, (int)Math.Ceiling((t1 - t0) / (Math.PI / 32)));
+                    for (int i = 0; i <= adim; i++) {
+                        double t = t0 + (t1 - t0) * i / adim;
                         // The point is center + cos(t)·major + sin(t)·(ratio × major turned 90°).
-                        // Here r is the minor/major ratio and (ux,uy) is the major-axis vector,
-                        // not a radius.
-                        o.Nokta.Add(mx + ux * Math.Cos(t) - uy * r * Math.Sin(t));
-                        o.Nokta.Add(my + uy * Math.Cos(t) + ux * r * Math.Sin(t));
+                        // Here oran is the minor/major ratio and (ux,uy) is the major-axis vector.
+                        o.Nokta.Add(mx + ux * Math.Cos(t) - uy * oran * Math.Sin(t));
+                        o.Nokta.Add(my + uy * Math.Cos(t) + ux * oran * Math.Sin(t));
                     }
                     c.Ogeler.Add(o);
                 } else if (tur == "SPLINE") {
@@ -163,10 +162,10 @@ namespace Dalsario.Cekirdek {
                 double cx = x1 + R * Math.Cos(g), cy = y1 + R * Math.Sin(g);
                 double a1 = Math.Atan2(y1 - cy, x1 - cx);
                 // One sample per 7.5° at least, and never fewer than 2 segments. The loop skips
-                // m=0 and m=ad because both vertices are already written.
-                int ad = Math.Max(2, (int)Math.Ceiling(Math.Abs(th) / (Math.PI / 24)));
-                for (int m = 1; m < ad; m++) {
-                    double a = a1 + th * m / ad;
+                // m=0 and m=adim because both vertices are already written.
+                int adim = Math.Max(2, (int)Math.Ceiling(Math.Abs(th) / (Math.PI / 24)));
+                for (int m = 1; m < adim; m++) {
+                    double a = a1 + th * m / adim;
                     d.Add(cx + Math.Abs(R) * Math.Cos(a));
                     d.Add(cy + Math.Abs(R) * Math.Sin(a));
                 }
@@ -230,8 +229,8 @@ namespace Dalsario.Cekirdek {
                         qw[q] = (1 - a) * qw[q - 1] + a * qw[q];
                     }
                 }
-                double ww2 = qw[derece] == 0 ? 1 : qw[derece];
-                d.Add(qx[derece] / ww2); d.Add(qy[derece] / ww2);
+                double agirlik = qw[derece] == 0 ? 1 : qw[derece];
+                d.Add(qx[derece] / agirlik); d.Add(qy[derece] / agirlik);
             }
             return d;
         }
@@ -344,12 +343,12 @@ namespace Dalsario.Cekirdek {
                 g.Clear(Color.White);
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 using (Pen p = new Pen(Color.FromArgb(15, 23, 42), 1.3f))
-                using (Pen mav = new Pen(Color.FromArgb(37, 99, 235), 2f))
+                using (Pen mavi = new Pen(Color.FromArgb(37, 99, 235), 2f))
                 using (Pen acik = new Pen(Color.FromArgb(148, 163, 184), 1f)) {
                     foreach (DxfOge o in ogeler) {
                         // Plate outlines get the blue pen and colour-8 items the light pen.
                         // Everything else uses the dark pen.
-                        Pen kalem = o.Katman == "PLAKA" ? mav : (o.Renk == 8 ? acik : p);
+                        Pen kalem = o.Katman == "PLAKA" ? mavi : (o.Renk == 8 ? acik : p);
                         if (o.Tur == 'L') g.DrawLine(kalem, Px(o.X1, k), Py(o.Y1, k, yuk), Px(o.X2, k), Py(o.Y2, k, yuk));
                         else if (o.Tur == 'C') g.DrawEllipse(kalem, Px(o.X1 - o.R, k), Py(o.Y1 + o.R, k, yuk), (float)(2 * o.R * k), (float)(2 * o.R * k));
                         else if (o.Tur == 'A') {
