@@ -47,14 +47,14 @@ namespace ErpRecete
             // sheet always repeats every item known from earlier runs.
             List<Satir> uretim = new List<Satir>(master);
             HashSet<string> added = new HashSet<string>(StringComparer.Ordinal);
-            foreach (Satir s1 in engine.StockData)
+            foreach (Satir s in engine.StockData)
             {
                 // An item is skipped when the ERP export or the register already holds it, or when
                 // this run already added it. Duplicates within one BOM yield a single stock card,
                 // and each skip is counted in Atlanan.
-                if (exist.Contains(s1.Code) || added.Contains(s1.Code)) { res.Atlanan++; continue; }
-                uretim.Add(s1);
-                added.Add(s1.Code);
+                if (exist.Contains(s.Code) || added.Contains(s.Code)) { res.Atlanan++; continue; }
+                uretim.Add(s);
+                added.Add(s.Code);
                 res.Eklenen++;
             }
 
@@ -64,11 +64,11 @@ namespace ErpRecete
             // 17 get the same value. The ERP value wins when its field is non-empty. When neither
             // source yields a code (null), the stored value is kept. Rows added in this run are
             // not touched by this loop.
-            foreach (Satir s2 in master)
+            foreach (Satir s in master)
             {
-                string v = engine.Aaro.TryGetValue(s2.Code, out aar) && !String.IsNullOrEmpty(aar[5])
-                    ? aar[5] : engine.MuhasebeKodu(s2.Code);
-                if (v != null) { s2.V[16] = v; s2.V[17] = v; }
+                string v = engine.Aaro.TryGetValue(s.Code, out aar) && !String.IsNullOrEmpty(aar[5])
+                    ? aar[5] : engine.MuhasebeKodu(s.Code);
+                if (v != null) { s.V[16] = v; s.V[17] = v; }
             }
 
             Directory.CreateDirectory(outDir);
@@ -221,7 +221,7 @@ namespace ErpRecete
         // Şablonun ilk 5 satırı: 0–3 açıklama, 4 başlık (koyu).
         private static void WriteInstr(XlsYazici x, object[][] tpl, int colCount)
         {
-            int head5 = x.Stil(25, 34, true, true, 9, false);
+            int head = x.Stil(25, 34, true, true, 9, false);
             int body = x.Stil(26, 35, false, false, 8, true);
             for (int i = 0; i < 5; i++)
             {
@@ -232,7 +232,7 @@ namespace ErpRecete
                     // Missing template rows or cells are written as nulls, so the first five rows
                     // are always styled across every column.
                     object v = i < tpl.Length && c < tpl[i].Length ? tpl[i][c] : null;
-                    x.Write(i, c, v, i == 4 ? head5 : body);
+                    x.Write(i, c, v, i == 4 ? head : body);
                 }
             }
         }

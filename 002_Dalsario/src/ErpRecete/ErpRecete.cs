@@ -93,7 +93,7 @@ static class Py
     /// boru" matches "CELIK BORU".
     /// </summary>
     public static string NormKey(string s) { return Regex.Replace(Norm(s).Trim(), @"\s+", " "); }
-    public static double Num2(object o) { return Convert.ToDouble(o, Inv); }
+    public static double Float(object o) { return Convert.ToDouble(o, Inv); }
 }
 
 static class Json

@@ -61,20 +61,20 @@ namespace ErpRecete
         public void Run(List<object[]> rows)
         {
             var dataRows = new List<object[]>();
-            int pdmRows = 0, op40Rows = 0;
+            int rows151 = 0, op40Rows = 0;
             foreach (var r in rows)
             {
                 if (G(r, 2) != null || G(r, 3) != null) dataRows.Add(r);
                 object bas = G(r, 2);
                 if (bas != null && Starts(Py.Str(bas), "151"))
                 {
-                    pdmRows++;
+                    rows151++;
                     if (G(r, 40) != null) op40Rows++;
                 }
             }
             // Majority rule: with exactly half the 151 rows filled, column 40 wins; with no 151
             // rows, column 13 is used.
-            useCol40 = pdmRows > 0 && (double)op40Rows / pdmRows >= 0.5;
+            useCol40 = rows151 > 0 && (double)op40Rows / rows151 >= 0.5;
             receteKodu = GetReceteKodu(dataRows);
             Sonuc.ReceteKodu = receteKodu;
 
@@ -85,15 +85,15 @@ namespace ErpRecete
             string moper = GetOp(head);
             AddStock(head, mkod);
             // A missing quantity counts as 1.
-            object mm = G(head, 50) ?? 1.0;
+            object mmikt = G(head, 50) ?? 1.0;
 
-            int mainId = AddRecipe(mkod, MakeRecipeRow(1, mkod, mainName, mm, moper, false), -1);
+            int mainId = AddRecipe(mkod, MakeRecipeRow(1, mkod, mainName, mmikt, moper, false), -1);
 
             string hkod = S(head, 43);
             string hname = S(head, 44) ?? "";
             if (!string.IsNullOrEmpty(hkod))
             {
-                object hq = HammaddeMiktar(head, hname, mm);
+                object hq = HammaddeMiktar(head, hname, mmikt);
                 AddStock(Fake(head, hname), hkod);
                 AddRecipe(hkod, MakeRecipeRow(2, hkod, hname, hq, null, true), mainId);
             }
@@ -234,23 +234,23 @@ namespace ErpRecete
         {
             // anahtar: {üst düğüm}\x01{kod}
             string key = parentId + "\x01" + Py.Str(r[3]).Trim();
-            if (recipeIndex.TryGetValue(key, out int ei))
+            if (recipeIndex.TryGetValue(key, out int existingId))
             {
-                object[] ex = RecipeData[ei].V;
+                object[] existing = RecipeData[existingId].V;
                 // Empty or falsy quantities count as 0 before summing, and text that reads as a
                 // number ("2,5" or "2.5") counts as that number; other text mixed with a number
                 // leaves the existing value unchanged.
-                object na = (Py.Truthy(ex[5])) ? ex[5] : (object)0.0;
-                object ma = (Py.Truthy(r[5])) ? r[5] : (object)0.0;
+                object oldQty = Py.Truthy(existing[5]) ? existing[5] : (object)0.0;
+                object newQty = Py.Truthy(r[5]) ? r[5] : (object)0.0;
                 double sayi;
-                if (na is string && double.TryParse(((string)na).Replace(',', '.'), System.Globalization.NumberStyles.Float, Py.Inv, out sayi)) na = sayi;
-                if (ma is string && double.TryParse(((string)ma).Replace(',', '.'), System.Globalization.NumberStyles.Float, Py.Inv, out sayi)) ma = sayi;
-                if (!(na is string) && !(ma is string)) ex[5] = Py.Num2(na) + Py.Num2(ma);
-                else if (na is string && ma is string) ex[5] = (string)na + (string)ma;
+                if (oldQty is string && double.TryParse(((string)oldQty).Replace(',', '.'), System.Globalization.NumberStyles.Float, Py.Inv, out sayi)) oldQty = sayi;
+                if (newQty is string && double.TryParse(((string)newQty).Replace(',', '.'), System.Globalization.NumberStyles.Float, Py.Inv, out sayi)) newQty = sayi;
+                if (!(oldQty is string) && !(newQty is string)) existing[5] = Py.Float(oldQty) + Py.Float(newQty);
+                else if (oldQty is string && newQty is string) existing[5] = (string)oldQty + (string)newQty;
                 mergeLog.Add("   seviye " + Py.Str(r[2]) + "  " + Py.Str(r[3]) + "  " + Py.Str(r[4]) +
-                             "  (+" + Py.Str(r[5]) + " → " + Py.Str(ex[5]) + ")");
+                             "  (+" + Py.Str(r[5]) + " → " + Py.Str(existing[5]) + ")");
                 // The merged row keeps its first index, so later children attach to it.
-                return ei;
+                return existingId;
             }
             RecipeData.Add(new Satir(code, r));
             recipeIndex[key] = RecipeData.Count - 1;
@@ -384,14 +384,14 @@ namespace ErpRecete
             c[24] = FormatLabel(G(row, 10), 0);
             c[25] = FormatLabel(G(row, 9), 0);
             c[29] = S(row, 12);
-            Conversions(name, out double? length_mm, out double? weight_kg);
+            Conversions(name, out double? lengthMm, out double? weightKg);
             // 150.02 and 150.03 always get MM/KG units, even when no length could be read, leaving
             // the values empty.
-            if (length_mm != null || Starts(code, "150.02") || Starts(code, "150.03"))
+            if (lengthMm != null || Starts(code, "150.02") || Starts(code, "150.03"))
             {
                 c[4] = "MM"; c[5] = "KG";
-                c[6] = (length_mm != null) ? (object)length_mm.Value : null;
-                c[7] = (weight_kg != null) ? (object)weight_kg.Value : null;
+                c[6] = (lengthMm != null) ? (object)lengthMm.Value : null;
+                c[7] = (weightKg != null) ? (object)weightKg.Value : null;
             }
             StockData.Add(new Satir(code, c));
         }
@@ -549,7 +549,7 @@ namespace ErpRecete
                                      System.Globalization.NumberStyles.Float, Py.Inv, out hq))
                     return defaultMikt;
             }
-            else hq = Py.Num2(raw);
+            else hq = Py.Float(raw);
             // Zero, negative or NaN falls back to the row quantity.
             if (!(hq > 0)) return defaultMikt;
             double[] d;

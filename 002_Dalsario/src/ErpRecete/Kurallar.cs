@@ -24,7 +24,7 @@ namespace ErpRecete
             k.KdvPrefix = Metinler(kok, "KdvPrefix");
             k.Muhasebe = Metinler(kok, "Muhasebe");
             k.Density = new Dictionary<string, double>(StringComparer.Ordinal);
-            foreach (var kv in Nesne(kok, "Density")) k.Density[kv.Key] = Py.Num2(kv.Value);
+            foreach (var kv in Nesne(kok, "Density")) k.Density[kv.Key] = Py.Float(kv.Value);
             return k;
         }
 
