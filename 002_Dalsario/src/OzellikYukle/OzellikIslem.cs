@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using SolidWorks.Interop.swconst;
 using SWObj = SolidWorks.Interop.sldworks;
 
 namespace OzellikYukle {
@@ -248,7 +249,7 @@ namespace OzellikYukle {
                 s.Custom = ReadProps(doc.Extension.CustomPropertyManager[""]);
                 // Drawings have no configurations, so for a drawing template Config stays null and
                 // ConfigProps stays empty.
-                if ((SWObj.swDocumentTypes_e)((SWObj.IModelDoc2)doc).GetType() != SWObj.swDocumentTypes_e.swDocDRAWING) {
+                if ((SWObj.swDocumentTypes_e)doc.GetType() != SWObj.swDocumentTypes_e.swDocDRAWING) {
                     SWObj.Configuration cfg = (SWObj.Configuration)doc.GetActiveConfiguration();
                     if (cfg != null) {
                         s.Config = cfg.Name;
@@ -366,7 +367,7 @@ namespace OzellikYukle {
                 // stay untouched on disk.
                 if (added + changed > 0 || stdPath != null) {
                     int e = 0, w = 0;
-                    if (!doc.Save3(1, ref e, ref w))
+                    if (!doc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref e, ref w))
                         throw new Exception("kaydedilemedi, hata kodu " + e);
                 }
             } finally {
