@@ -139,8 +139,8 @@ namespace ParcaCiz
                     finally { sm.AddToDB = false; }
 
                     // Katila consumes the sketch that is still active from the step above.
-                    Feature katı = Katila(model, sekil, o);
-                    if (katı == null) throw new Exception("Katı oluşturulamadı (ölçüler birbiriyle çakışıyor olabilir).");
+                    Feature kati = Katila(model, sekil, o);
+                    if (kati == null) throw new Exception("Katı oluşturulamadı (ölçüler birbiriyle çakışıyor olabilir).");
 
                     model.ClearSelection2(true);
                     // Follow-up features such as keyways and edge holes need the base solid, so
@@ -202,17 +202,17 @@ namespace ParcaCiz
             // An unset inner bend radius defaults to the sheet thickness, which matches SacOrtak
             // and SacDelikDenetle.
             double radyus = Al(o, "radyus", o["kalinlik"]) / 1000.0;
-            CustomBendAllowance bendTablo = fm.CreateCustomBendAllowance();
-            bendTablo.KFactor = Al(o, "kfaktor", VarsayilanKFaktor);
+            CustomBendAllowance bukumPayi = fm.CreateCustomBendAllowance();
+            bukumPayi.KFactor = Al(o, "kfaktor", VarsayilanKFaktor);
             // This is the flange depth along the sheet width. When a shape names no depth field,
             // 0.010 m (10 mm) is used.
-            double kapakMesafe = s.DerinlikAlani != null ? o[s.DerinlikAlani] / 1000.0 : 0.010;
+            double flansDerinligi = s.DerinlikAlani != null ? o[s.DerinlikAlani] / 1000.0 : 0.010;
 
-            return fm.InsertSheetMetalBaseFlange2(t, SacKalinlikYonu, radyus, kapakMesafe,
+            return fm.InsertSheetMetalBaseFlange2(t, SacKalinlikYonu, radyus, flansDerinligi,
                 0.0, false,
                 0, 0,
                 1,
-                bendTablo, false,
+                bukumPayi, false,
                 0, 0.0001, 0.0001,
                 0.5, true, false, true, true);
         }
@@ -533,7 +533,7 @@ namespace ParcaCiz
 
         private static void FlansCiz(SketchManager sm, Dictionary<string, double> o)
         {
-            double dis = o["dis"] / 1000, ic = Al(o, "ic", 0) / 1000, delik = Al(o, "delik", 0) / 1000, dair = Al(o, "daire", 0) / 1000;
+            double dis = o["dis"] / 1000, ic = Al(o, "ic", 0) / 1000, delik = Al(o, "delik", 0) / 1000, daire = Al(o, "daire", 0) / 1000;
             // This is read with Al because it is only meaningful when delik > 0. Denetle has
             // already checked it then.
             int adet = (int)Al(o, "adet", 0);
@@ -543,8 +543,8 @@ namespace ParcaCiz
                 for (int i = 0; i < adet; i++)
                 {
                     // The holes start at 90°, so the first hole sits straight above the centre.
-                    double acı = Math.PI / 2 + 2 * Math.PI * i / adet;
-                    sm.CreateCircleByRadius(dair / 2 * Math.Cos(acı), dair / 2 * Math.Sin(acı), 0, delik / 2);
+                    double aci = Math.PI / 2 + 2 * Math.PI * i / adet;
+                    sm.CreateCircleByRadius(daire / 2 * Math.Cos(aci), daire / 2 * Math.Sin(aci), 0, delik / 2);
                 }
         }
 
@@ -668,9 +668,9 @@ namespace ParcaCiz
         {
             // The cut is tried in the normal direction first and then flipped. The first call that
             // returns a feature wins; null means both directions failed.
-            foreach (bool is2 in new bool[] { false, true })
+            foreach (bool ters in new bool[] { false, true })
             {
-                Feature kes = model.FeatureManager.FeatureCut4(true, is2, false, kosul, 0, derinlik, 0,
+                Feature kes = model.FeatureManager.FeatureCut4(true, ters, false, kosul, 0, derinlik, 0,
                     false, false, false, false,
                     0, 0,
                     false, false, false, false,
@@ -782,15 +782,12 @@ namespace ParcaCiz
             double cap = o["delik"] / 1000, kal = o["kalinlik"] / 1000; int adet = (int)o["deliksayisi"];
 
             // The first solid body is used, since these shapes create exactly one.
-            object[] bodiesRaw = (object[])((PartDoc)model).GetBodies2((int)swBodyType_e.swSolidBody, true);
-            Body2 govde = (Body2)bodiesRaw[0];
+            Body2 govde = (Body2)((object[])((PartDoc)model).GetBodies2((int)swBodyType_e.swSolidBody, true))[0];
             double[] box = (double[])govde.GetBodyBox();
 
-            double ymin = box[2], ymax = box[5]; Face2 malzeme = null; double alan = 0;
-            object[] facesRaw = (object[])govde.GetFaces();
-            foreach (object facesRaw_item in facesRaw)
+            double zmin = box[2], zmax = box[5]; Face2 yuzey = null; double alan = 0;
+            foreach (Face2 f in (object[])govde.GetFaces())
             {
-                Face2 f = (Face2)facesRaw_item;
                 if (((Surface)f.GetSurface()).IsPlane())
                 {
                     double[] nrm = (double[])f.Normal;
@@ -800,22 +797,22 @@ namespace ParcaCiz
                     if (nrm[0] * n[0] + nrm[1] * n[1] + nrm[2] * n[2] >= 0.999)
                     {
                         double[] fbox = (double[])f.GetBox();
-                        double aft = ((fbox[0] + fbox[3]) / 2 - xy[0]) * n[0] + ((fbox[1] + fbox[4]) / 2 - xy[1]) * n[1];
-                        if (Math.Abs(aft) <= 0.000001)
+                        double uzaklik = ((fbox[0] + fbox[3]) / 2 - xy[0]) * n[0] + ((fbox[1] + fbox[4]) / 2 - xy[1]) * n[1];
+                        if (Math.Abs(uzaklik) <= 0.000001)
                         {
                             double a = f.GetArea();
                             // Several faces can meet the normal and position test, so the largest
                             // one is taken as the outer face of the flat part.
-                            if (a > alan) { alan = a; malzeme = f; }
+                            if (a > alan) { alan = a; yuzey = f; }
                         }
                     }
                 }
             }
-            if (malzeme == null) throw new Exception("Delik açılacak yüzey bulunamadı.");
+            if (yuzey == null) throw new Exception("Delik açılacak yüzey bulunamadı.");
 
             SketchManager sm = model.SketchManager;
             model.ClearSelection2(true);
-            if (!((Entity)malzeme).Select4(false, null)) throw new Exception("Delik yüzeyi seçilemedi.");
+            if (!((Entity)yuzey).Select4(false, null)) throw new Exception("Delik yüzeyi seçilemedi.");
             sm.InsertSketch(true);
             Sketch akt = (Sketch)model.GetActiveSketch2();
             MathTransform donusum = akt.ModelToSketchTransform;
@@ -826,10 +823,10 @@ namespace ParcaCiz
                 for (int i = 0; i < adet; i++)
                 {
                     // The holes are spread evenly along the body's Z extent, which is the sheet
-                    // width. The names ymin/ymax hold box[2]/box[5], the Z limits. For example,
-                    // adet = 2 puts holes at 25 % and 75 % of the width.
-                    double y = ymin + (ymax - ymin) * (i + 0.5) / adet;
-                    MathPoint mp = (MathPoint)math.CreatePoint(new double[] { xy[0], xy[1], y });
+                    // width: zmin/zmax hold box[2]/box[5]. For example, adet = 2 puts holes at
+                    // 25 % and 75 % of the width.
+                    double z = zmin + (zmax - zmin) * (i + 0.5) / adet;
+                    MathPoint mp = (MathPoint)math.CreatePoint(new double[] { xy[0], xy[1], z });
                     // The point is built in model coordinates and then mapped into the sketch on
                     // the chosen face. Only the mapped x,y are used for the circle.
                     double[] xyz = (double[])((MathPoint)mp.MultiplyTransform(donusum)).ArrayData;
