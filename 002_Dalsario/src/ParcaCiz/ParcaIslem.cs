@@ -477,11 +477,11 @@ namespace ParcaCiz
             // The slot ends are semicircles of radius k/2, so the arc centres x1 and x2 sit (kb/2
             // − k/2) either side of the middle. For example, en = 100, kb = 40 and k = 10 put the
             // centres at 35 and 65 mm.
-            double yari = k / 2, o2 = boy / 2, x1 = en / 2 - (kb / 2 - yari), x2 = en / 2 + (kb / 2 - yari);
-            sm.CreateLine(x1, o2 - yari, 0, x2, o2 - yari, 0);
-            sm.CreateArc(x2, o2, 0, x2, o2 - yari, 0, x2, o2 + yari, 0, 1);
-            sm.CreateLine(x2, o2 + yari, 0, x1, o2 + yari, 0);
-            sm.CreateArc(x1, o2, 0, x1, o2 + yari, 0, x1, o2 - yari, 0, 1);
+            double yari = k / 2, orta = boy / 2, x1 = en / 2 - (kb / 2 - yari), x2 = en / 2 + (kb / 2 - yari);
+            sm.CreateLine(x1, orta - yari, 0, x2, orta - yari, 0);
+            sm.CreateArc(x2, orta, 0, x2, orta - yari, 0, x2, orta + yari, 0, 1);
+            sm.CreateLine(x2, orta + yari, 0, x1, orta + yari, 0);
+            sm.CreateArc(x1, orta, 0, x1, orta + yari, 0, x1, orta - yari, 0, 1);
         }
 
         // ---------- Üçgen takviye (dik üçgen) ----------
@@ -1016,9 +1016,9 @@ namespace ParcaCiz
 
         private static string Olc(ModelDoc2 model)
         {
-            object[] bodiesRaw = ((PartDoc)model).GetBodies2((int)swBodyType_e.swSolidBody, true) as object[];
-            if (bodiesRaw == null || bodiesRaw.Length == 0) return "Katı gövde yok!";
-            Body2 body = (Body2)bodiesRaw[0];
+            object[] govdeler = ((PartDoc)model).GetBodies2((int)swBodyType_e.swSolidBody, true) as object[];
+            if (govdeler == null || govdeler.Length == 0) return "Katı gövde yok!";
+            Body2 body = (Body2)govdeler[0];
             double[] box = (double[])body.GetBodyBox();
             double[] mp = (double[])body.GetMassProperties(1);
             // The box and volume are in metres and m³. They are converted with ×1000 for lengths
