@@ -10,11 +10,6 @@ namespace Dalsario.Eklenti
 {
     internal class Panel : UserControl
     {
-        private static readonly Color Zemin = Color.FromArgb(246, 248, 251);
-        private static readonly Color Koyu = Color.FromArgb(17, 24, 39);
-        private static readonly Color Yazi = Color.FromArgb(15, 23, 42);
-        private static readonly Color Soluk = Color.FromArgb(100, 116, 139);
-
         private readonly ISldWorks sw;
         private readonly string exe;
 
@@ -24,9 +19,9 @@ namespace Dalsario.Eklenti
             // The tool is expected in the same folder as the add-in assembly, so both must be
             // deployed together.
             exe = Path.Combine(Path.GetDirectoryName(typeof(Panel).Assembly.Location), "DALSARIO.exe");
-            Font = new Font("Segoe UI", 9.5f);
-            ForeColor = Yazi;
-            BackColor = Zemin;
+            Font = Tema.Govde;
+            ForeColor = Tema.Yazi;
+            BackColor = Tema.Zemin;
             AutoScroll = true;
 
             // With Dock Top, the control added last is laid out highest. So these cards appear in
@@ -48,7 +43,7 @@ namespace Dalsario.Eklenti
             System.Windows.Forms.Panel baslik = new System.Windows.Forms.Panel();
             baslik.Dock = DockStyle.Top;
             baslik.Height = 64;
-            baslik.BackColor = Koyu;
+            baslik.BackColor = Tema.MenuZemin;
             Label baslikYazi = new Label();
             baslikYazi.Text = "DALSARIO Tech";
             baslikYazi.Font = new Font("Segoe UI", 16, FontStyle.Bold);
@@ -56,8 +51,8 @@ namespace Dalsario.Eklenti
             baslikYazi.SetBounds(14, 8, 200, 32);
             Label altYazi = new Label();
             altYazi.Text = "SolidWorks üretim araçları";
-            altYazi.Font = new Font("Segoe UI", 8.5f);
-            altYazi.ForeColor = Color.FromArgb(148, 163, 184);
+            altYazi.Font = Tema.Kucuk;
+            altYazi.ForeColor = Tema.MenuSoluk;
             altYazi.SetBounds(16, 38, 240, 18);
             baslik.Controls.Add(baslikYazi);
             baslik.Controls.Add(altYazi);
@@ -73,18 +68,18 @@ namespace Dalsario.Eklenti
             System.Windows.Forms.Panel dis = new System.Windows.Forms.Panel();
             dis.Dock = DockStyle.Top;
             dis.Height = 70;
-            dis.BackColor = Zemin;
+            dis.BackColor = Tema.Zemin;
             dis.Padding = new Padding(14, 10, 14, 0);
 
-            Label not_ = new Label();
-            not_.Text = hint;
-            not_.Dock = DockStyle.Top;
-            not_.Height = 24;
-            not_.AutoEllipsis = true;
-            not_.Font = new Font("Segoe UI", 8.5f);
-            not_.ForeColor = Soluk;
-            not_.Padding = new Padding(1, 4, 0, 0);
-            dis.Controls.Add(not_);
+            Label ipucu = new Label();
+            ipucu.Text = hint;
+            ipucu.Dock = DockStyle.Top;
+            ipucu.Height = 24;
+            ipucu.AutoEllipsis = true;
+            ipucu.Font = Tema.Kucuk;
+            ipucu.ForeColor = Tema.Soluk;
+            ipucu.Padding = new Padding(1, 4, 0, 0);
+            dis.Controls.Add(ipucu);
 
             Dugme dugme = new Dugme(text, birincil);
             dugme.Dock = DockStyle.Top;
